@@ -1,0 +1,10 @@
+namespace NorlaTia
+{
+    public interface ResetPasswordUIHandler
+    {
+        /// <summary>
+        /// status tells the screen whether the reset succeeded, and message gives the text to show.
+        /// </summary>
+        void UpdateUIAfterPasswordRest(bool status, string message);
+    }
+}

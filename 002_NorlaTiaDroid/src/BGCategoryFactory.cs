@@ -1,0 +1,290 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NorlaTia.Droid.Utils;
+using NorlaTia.Droid.Utils.Helper;
+using NorlaTia.Models;
+using NorlaTia.Utils.Helper;
+
+namespace NorlaTia.Droid
+{
+    /// <summary>
+    /// Builds categories and backgrounds from bundled assets: thumbnails under Thumbnails/, full
+    /// images under AppBackgrounds/.
+    /// </summary>
+    public class BGCategoryFactory
+    {
+        public static List<BackgroundCategory> GetCategoryBackgroundsList(Context context)
+        {
+            String personalCatgImgFilePath = AppContext.userDataHandler.getStringValue(LocalConstants.PersonalCatgImgPathKey);
+            List<BackgroundCategory> categoryList = new List<BackgroundCategory>();
+
+            List<Drawable> files = new List<Drawable>();
+
+            Android.Content.Res.AssetManager assets = context.Assets;
+            String[] files1 = assets.List("Thumbnails/Categories");
+
+            int personalCatgIndex = -1;
+
+            for (int i = 0; i < files1.Length; i++)
+            {
+                Stream str = assets.Open("Thumbnails/Categories/" + files1[i]);
+                Drawable d = Drawable.CreateFromStream(str, null);
+
+                BackgroundCategory catg = new BackgroundCategory();
+                catg.CName = files1[i];
+                catg.CImage = d;
+                // Any asset name containing "Personal" marks the user-photo category; if several
+                // do, the last one wins.
+                if (catg.CName.Contains("Personal"))
+                {
+                    personalCatgIndex = i;
+                }
+                categoryList.Add(catg);
+            }
+
+            // Moves the Personal category to the end of the list and attaches the saved photo
+            // path.
+            if (personalCatgIndex != -1)
+            {
+                BackgroundCategory catg = categoryList[personalCatgIndex];
+                categoryList.RemoveAt(personalCatgIndex);
+                catg.CameraImgPath = personalCatgImgFilePath;
+                categoryList.Add(catg);
+            }
+
+            return categoryList;
+        }
+
+        public static List<AppBackground> GetBackgroundsList(Context context, String categoryName)
+        {
+            List<AppBackground> bgList = new List<AppBackground>();
+
+            List<Drawable> files = new List<Drawable>();
+
+            Android.Content.Res.AssetManager assets = context.Assets;
+            String[] files1 = assets.List("Thumbnails/" + categoryName);
+            for (int i = 0; i < files1.Length; i++)
+            {
+                Stream str = assets.Open("Thumbnails/" + categoryName + "/" + files1[i]);
+                Drawable d = Drawable.CreateFromStream(str, null);
+
+                AppBackground bg = new AppBackground();
+                bg.BGName = files1[i];
+                bg.BGImage = d;
+                bgList.Add(bg);
+            }
+
+            return bgList;
+        }
+
+        public static AppBackground SetSelectedBackgroundImage(Context context, String categoryName, AppBackground background)
+        {
+
+            Android.Content.Res.AssetManager assets = context.Assets;
+
+            try
+            {
+                // Normalises the name to the folder name under AppBackgrounds: ".jpg" dropped,
+                // first letter upper, rest lower, e.g. "WATERFALLS.jpg" becomes "Waterfalls". An
+                // empty name throws here.
+                String catgrName = categoryName.Replace(".jpg", "");
+                catgrName = catgrName.ToLower();
+                char first = catgrName.First();
+
+                catgrName = first.ToString().ToUpper() + String.Join("", catgrName.Skip(1));
+                Stream str = assets.Open("AppBackgrounds/" + catgrName + "/" + background.BGName);
+                Drawable d = Drawable.CreateFromStream(str, null);
+                Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
+
+                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(context);
+
+
+                // Stretched to the exact screen size, so the aspect ratio follows the screen, not
+                // the image.
+                Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHieght[0], widthHieght[1], true);
+
+                // Recycling the source at once frees its native memory before the next decode.
+                oldBitmap.Recycle();
+                oldBitmap = null;
+
+                d = null;
+
+
+                AppBackground bg = new AppBackground();
+                background.BGImage = bitmap;
+
+                System.GC.Collect();
+            }
+            catch (Exception e)
+            {
+                // Any failure, such as a missing asset, falls back to the default background,
+                // saves it and the default category, then loads it into the passed object.
+                AppContext.selectedBgCategory = GetDefaultCategory(context);
+                AppContext.selectedBackground = GetDefaultBackground(context);
+                // The default must exist as an asset; if it fails too, this recursion never ends.
+                AppContext.selectedBackground = SetSelectedBackgroundImage(context, AppContext.selectedBgCategory.CName, AppContext.selectedBackground);
+                String str1 = JsonConvert.SerializeObject(AppContext.selectedBackground);
+                AppContext.userDataHandler.saveStringValue(LocalConstants.BackgroundKey, str1);
+                String str2 = JsonConvert.SerializeObject(AppContext.selectedBgCategory);
+                AppContext.userDataHandler.saveStringValue(LocalConstants.CatgKey, str2);
+
+                String catgrName = categoryName.Replace(".jpg", "");
+                catgrName = catgrName.ToLower();
+                char first = catgrName.First();
+
+                catgrName = first.ToString().ToUpper() + String.Join("", catgrName.Skip(1));
+
+                Stream str = assets.Open("AppBackgrounds/" + AppContext.selectedBgCategory.CName + "/" + AppContext.selectedBackground.BGName);
+                Drawable d = Drawable.CreateFromStream(str, null);
+                Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
+
+                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(context);
+
+
+                Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHieght[0], widthHieght[1], true);
+
+                oldBitmap.Recycle();
+                oldBitmap = null;
+
+                d = null;
+
+                d = new BitmapDrawable(context.Resources, bitmap);
+
+                AppBackground bg = new AppBackground();
+                background.BGImage = bitmap;
+
+
+            }
+
+
+            return background;
+        }
+
+        public static Bitmap GetSelectedBackgroundThumbnail(Context context, String categoryName, AppBackground background)
+        {
+            List<AppBackground> bgList = new List<AppBackground>();
+
+            List<Drawable> files = new List<Drawable>();
+
+            Android.Content.Res.AssetManager assets = context.Assets;
+            Bitmap bitmap = null;
+            try
+            {
+                String catgrName = categoryName.Replace(".jpg", "");
+                catgrName = catgrName.ToLower();
+                char first = catgrName.First();
+                catgrName = first.ToString().ToUpper() + String.Join("", catgrName.Skip(1));
+                Stream str = assets.Open("Thumbnails/" + catgrName + "/" + background.BGName);
+                Drawable d = Drawable.CreateFromStream(str, null);
+                Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
+
+                // Fixed 150x150 thumbnail. Any error returns null rather than throwing.
+                bitmap = Bitmap.CreateScaledBitmap(oldBitmap, 150, 150, true);
+
+                d = null;
+
+                System.GC.Collect();
+            }
+            catch (Exception e)
+            {
+            }
+
+            return bitmap;
+        }
+
+        /// <summary>
+        /// Returns null for a null stream; otherwise decodes sized to the screen.
+        /// </summary>
+        public static Bitmap GetCategoryBitmap(Context _context, Stream str)
+        {
+            Bitmap photoModified = null;
+
+            if (str != null)
+            {
+                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(_context);
+                photoModified = BitmapHelper.DecodeBitmapFromStream(_context, str, widthHieght[0], widthHieght[1]);
+            }
+            return photoModified;
+
+        }
+
+
+        public static BackgroundCategory GetDefaultCategory(Context context)
+        {
+            BackgroundCategory category = new BackgroundCategory();
+            // The default must match an existing asset folder and file name.
+            category.CName = "Waterfalls";
+            return category;
+        }
+
+        public static AppBackground GetDefaultBackground(Context context)
+        {
+           
+            AppBackground bg = new AppBackground();
+            bg.BGName = "GracefulFalls.jpg";
+
+            return bg;
+        }
+
+
+
+        /// <summary>
+        /// Power-of-two subsample that keeps both sides at least the requested size; e.g. 4000x3000
+        /// with 1000x750 requested gives 4 (2000/2 and 1500/2 still fit, 2000/4 does not).
+        /// </summary>
+        public static int CalculateInSampleSize(
+            BitmapFactory.Options options, int reqWidth, int reqHeight)
+        {
+            // Raw height and width of image
+            int height = options.OutHeight;
+            int width = options.OutWidth;
+            int inSampleSize = 1;
+
+            if (height > reqHeight || width > reqWidth)
+            {
+                int halfHeight = height / 2;
+                int halfWidth = width / 2;
+
+                // Calculate the largest inSampleSize value that is a power of 2 and keeps both
+                // height and width larger than the requested height and width.
+                while ((halfHeight / inSampleSize) >= reqHeight
+                        && (halfWidth / inSampleSize) >= reqWidth)
+                {
+                    inSampleSize *= 2;
+                }
+            }
+
+            return inSampleSize;
+        }
+
+        public static Bitmap DecodeSampledBitmapFromResource(Stream stream, int reqWidth, int reqHeight)
+        {
+
+            // First decode with inJustDecodeBounds=true to check dimensions
+            var options = new BitmapFactory.Options();
+            options.InJustDecodeBounds = true;
+            // The first pass only reads the size and moves the stream, so the second decode needs
+            // a stream that can be read again from the start.
+            BitmapFactory.DecodeStream(stream, null, options);
+
+            // Calculate inSampleSize
+            options.InSampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);
+
+            // Decode bitmap with inSampleSize set
+            options.InJustDecodeBounds = false;
+
+            return BitmapFactory.DecodeStream(stream, null, options);
+        }
+    }
+
+}
