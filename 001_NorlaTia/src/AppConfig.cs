@@ -18,7 +18,10 @@ namespace NorlaTia
 		public static string RecordDateFormat = "MM/dd/yyyy";
 		public static string RecordDateTimeFormat = "M/d/yyyy h:mm tt";
 
-		public static string BaseUrl = "https://norlatia.example/api/v1/";
+		/// <summary>
+		/// NORLATIA_BASE_URL and NORLATIA_IMAGES_URL, when set, point the app at another service.
+		/// </summary>
+		public static string BaseUrl = System.Environment.GetEnvironmentVariable("NORLATIA_BASE_URL") ?? "https://norlatia.example/api/v1/";
 
 		/// <summary>
 		/// Built once when the class is initialised; changing BaseUrl later does not update the
@@ -36,7 +39,7 @@ namespace NorlaTia
 
 		public static string VideosDataURL = BaseUrl + "getVideos";
 
-		public static string ImagesBaseURL = "https://norlatia.example/data-importer/filemanager/repository/";
+		public static string ImagesBaseURL = System.Environment.GetEnvironmentVariable("NORLATIA_IMAGES_URL") ?? "https://norlatia.example/data-importer/filemanager/repository/";
 
 		public static string BGImagesBaseURL = ImagesBaseURL + "NewBGImages/";
 

@@ -50,6 +50,8 @@ namespace NorlaTia
 			// The first row is a header and is skipped; the card files below have no header and
 			// read from row one.
 			csv.Configuration.HasHeaderRecord = true;
+			csv.Read();
+			csv.ReadHeader();
 			while (csv.Read())
 			{
 				RulesInfo info = new RulesInfo();
@@ -112,6 +114,8 @@ namespace NorlaTia
 			List<VideoInfo> videosList = new List<VideoInfo>();
 			CsvReader csv = new CsvReader(new StreamReader(stream));
 			csv.Configuration.HasHeaderRecord = true;
+			csv.Read();
+			csv.ReadHeader();
 			while (csv.Read())
 			{
 				VideoInfo info = new VideoInfo();

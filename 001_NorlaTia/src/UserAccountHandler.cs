@@ -15,7 +15,7 @@ namespace NorlaTia
             // task faulted, and the listener is never called.
             dataManager.SendHttpReqeust(AppConfig.LoginUrl, model, HttpMethod.Post).ContinueWith(task =>
             {
-                TaskResult result = task.Result;
+                Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
 
                 if (isSuccess)
@@ -70,7 +70,7 @@ namespace NorlaTia
 
             dataManager.SendHttpReqeust(AppConfig.RegisterUrl, model, HttpMethod.Post).ContinueWith(task =>
             {
-                TaskResult result = task.Result;
+                Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
 
                 if (isSuccess)
@@ -110,7 +110,7 @@ namespace NorlaTia
             var passwordModel = new ResetPasswordPayloadModel(email);
             dataManager.SendHttpReqeust(AppConfig.ResetPasswordUrl, passwordModel, HttpMethod.Post).ContinueWith(task =>
             {
-                TaskResult result = task.Result;
+                Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
 
                 if (isSuccess)
@@ -145,7 +145,7 @@ namespace NorlaTia
 
             dataManager.SendHttpReqeust(AppConfig.UpdateProfile, user, HttpMethod.Post).ContinueWith(task =>
             {
-                TaskResult result = task.Result;
+                Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
 
                 if (isSuccess)

@@ -1,0 +1,9 @@
+namespace NorlaTia.DAL
+{
+    /// <summary>
+    /// Base of the replies from the web service.
+    /// </summary>
+    public class ApiBaseResponse
+    {
+    }
+}
