@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using NorlaTia.Network;
+using Xunit;
+
+namespace NorlaTia.Tests
+{
+    /// <summary>
+    /// Accounts and the day-record sync, through the library's clients against the service stand-in.
+    /// </summary>
+    public class AccountServiceTests
+    {
+        static Reply Register(User user) =>
+            Reply.To(r => UserAccountHandler.RegisterUser(new RegisterUserRequestPayloadModel(user, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Deviec_Phone), r));
+
+        static Reply Login(string email, string password) =>
+            Reply.To(r => UserAccountHandler.LoginUser(new LoginRequestPayloadModel(email, password), r));
+
+        [Fact]
+        public void RegisterSignsTheNewAccountInAndRefusesATakenEmail()
+        {
+            var reply = Register(new User { FirstName = "Ann", Email = System.Guid.NewGuid().ToString("N") + "@test.example", Password = "pw" });
+            var user = reply.As<User>();
+
+            Assert.Equal(200, reply.Code);
+            Assert.Equal("Ann", user.FirstName);
+            Assert.True(user.UserId > 0);
+            Assert.False(string.IsNullOrEmpty(user.Token));
+            Assert.Equal(user.Token, AppConfig.AuthorizationToken);
+
+            var taken = Register(new User { Email = user.Email.ToUpperInvariant(), Password = "other" });
+            Assert.Null(taken.Data);
+            Assert.NotEqual(200, taken.Code);
+            Assert.False(string.IsNullOrEmpty(taken.Message));
+        }
+
+        [Fact]
+        public void LoginStoresANewTokenAndReportsEachFailure()
+        {
+            var account = TestService.NewUser("right");
+            AppConfig.AuthorizationToken = null;
+
+            var user = Login(account.Email, "right").As<User>();
+            Assert.Equal(account.UserId, user.UserId);
+            Assert.NotEqual(account.Token, user.Token);
+            Assert.Equal(user.Token, AppConfig.AuthorizationToken);
+
+            var unknown = Login("nobody-" + account.Email, "right");
+            Assert.Equal(AppConstants.CODE_USER_NOT_EXIST, unknown.Code);
+            Assert.Null(unknown.Data ?? unknown.Message);
+
+            var wrong = Login(account.Email, "wrong");
+            Assert.Null(wrong.Data);
+            Assert.DoesNotContain(wrong.Code, new[] { 0, 200, AppConstants.CODE_USER_NOT_EXIST });
+            Assert.False(string.IsNullOrEmpty(wrong.Message));
+
+            string loginUrl = AppConfig.LoginUrl;
+            AppConfig.LoginUrl = "http://127.0.0.1:" + TestService.FreePort() + "/api/v1/login";
+            try
+            {
+                var offline = Login(account.Email, "right");
+                Assert.Null(offline.Data);
+                Assert.Equal(0, offline.Code);
+            }
+            finally
+            {
+                AppConfig.LoginUrl = loginUrl;
+            }
+        }
+
+        [Fact]
+        public void ResetPasswordSucceedsOnlyForAKnownEmail()
+        {
+            var account = TestService.NewUser();
+
+            Assert.True(Reply.To(r => UserAccountHandler.ResetPassword(account.Email, r)).Status);
+            var unknown = Reply.To(r => UserAccountHandler.ResetPassword("nobody-" + account.Email, r));
+            Assert.False(unknown.Status);
+            Assert.False(string.IsNullOrEmpty(unknown.Message));
+        }
+
+        [Fact]
+        public void UpdateProfileKeepsTheChangeForTheTokensAccountOnly()
+        {
+            var user = TestService.NewUser("pw");
+            user.LastName = "Changed";
+
+            var updated = Reply.To(r => UserAccountHandler.UpdateProfile(user, r));
+            Assert.Equal((200, "Changed", user.Email), (updated.Code, updated.As<User>().LastName, updated.As<User>().Email));
+            Assert.Equal("Changed", Login(user.Email, "pw").As<User>().LastName);
+
+            AppConfig.AuthorizationToken = null;
+            var refused = Reply.To(r => UserAccountHandler.UpdateProfile(user, r));
+            Assert.Null(refused.Data);
+            Assert.Equal(0, refused.Code);
+        }
+
+        [Fact]
+        public void UserAccountManagerRegistersAndLogsInWithAPlainUser()
+        {
+            var manager = new UserAccountManager();
+            var user = new User { FirstName = "Bo", Email = System.Guid.NewGuid().ToString("N") + "@test.example", Password = "pw" };
+
+            var registered = Reply.To(r => manager.RegisterUser(user, r)).As<User>();
+            Assert.Equal((user.Email, "Bo"), (registered.Email, registered.FirstName));
+            Assert.Null(Reply.To(r => manager.RegisterUser(user, r)).Data);
+
+            var loggedIn = Reply.To(r => manager.LoginUser(new User { Email = user.Email, Password = "pw" }, r)).As<User>();
+            Assert.Equal(registered.UserId, loggedIn.UserId);
+            Assert.False(string.IsNullOrEmpty(loggedIn.Token));
+        }
+
+        [Fact]
+        public async Task SyncUserResponsesSendsTheDaysRecordsForTheSignedInUser()
+        {
+            var rule = await new DBManager().GetTodayCard(await TestDatabase.WithRules(), "12/13/2026", true);
+            var rules = new List<RulesInfo> { rule };
+            var user = TestService.NewUser();
+
+            var synced = Reply.To(r => DataSyncHandler.SyncUserResponses(user.UserId, rules, AppConstants.OS_Android, r));
+            Assert.True(synced.Status);
+            Assert.False(string.IsNullOrEmpty(synced.Message));
+
+            AppConfig.AuthorizationToken = null;
+            var refused = Reply.To(r => DataSyncHandler.SyncUserResponses(user.UserId, rules, AppConstants.OS_Android, r));
+            Assert.False(refused.Status);
+            Assert.Null(refused.Message);
+        }
+    }
+}
