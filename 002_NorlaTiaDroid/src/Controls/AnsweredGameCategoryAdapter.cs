@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using Refractored.Controls;
 using NorlaTia.Droid.Utility;
 using NorlaTia.Models;
 

@@ -13,7 +13,6 @@ using Plugin.Connectivity;
 using Android.Widget;
 using Newtonsoft.Json;
 using Android.Support.V7.App;
-using Java.Net;
 
 namespace NorlaTia.Droid.Controls
 {

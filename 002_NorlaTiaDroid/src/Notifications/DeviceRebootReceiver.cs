@@ -56,7 +56,7 @@ namespace NorlaTia.Droid.Notifications
             UserDataHandler userDataHandler = new UserDataHandler();
             DBManager dbManager = new DBManager();
             // Initializing Local storage
-            string dbpath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            string dbpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             string dbFile = System.IO.Path.Combine(dbpath, AppConstants.APPDB);
             string today = DateTime.Today.ToString(AppConfig.RecordDateFormat);
             if (System.IO.File.Exists(dbFile))
