@@ -105,8 +105,6 @@ namespace Android.App
 
         public FragmentManager FragmentManager => fragmentManager ??= new FragmentManager(new FragmentEngine(this, null));
 
-        public bool IsFinishing => finished;
-
         /// <summary>The activity's view tree (its content frame).</summary>
         public View ContentView => content;
 
@@ -366,8 +364,6 @@ namespace Android.App
         {
             return added.LastOrDefault(f => f.State.Tag == tag);
         }
-
-        public int BackStackCount => backStack.Count;
 
         /// <summary>Transactions run after the current UI work, as on Android.</summary>
         public void Commit(List<Op> ops, bool addToBackStack)

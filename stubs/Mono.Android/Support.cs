@@ -212,7 +212,7 @@ namespace Android.Support.V4.App
 
 namespace Android.Support.V4.Content
 {
-    public class FileProvider : ContentProvider
+    public class FileProvider : Java.Lang.Object
     {
         /// <summary>A content uri for the file; the authority must be a provider's in the manifest.</summary>
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
@@ -225,10 +225,6 @@ namespace Android.Support.V4.Content
             }
             return Android.Net.Uri.ForFile("content://" + authority + "/files/" + Uri.EscapeDataString(file.Path), file.AbsolutePath);
         }
-    }
-
-    public class ContentProvider : Java.Lang.Object
-    {
     }
 }
 
@@ -345,8 +341,6 @@ namespace Android.Support.V7.Widget
             public View ItemView { get; }
 
             public int LayoutPosition { get; internal set; } = -1;
-
-            public int AdapterPosition => LayoutPosition;
         }
     }
 }

@@ -173,7 +173,6 @@ namespace Android.Widget
         public class ScaleType : Java.Lang.Object
         {
             public static readonly ScaleType FitXy = new ScaleType();
-            public static readonly ScaleType CenterCrop = new ScaleType();
         }
 
         /// <summary>What the view shows: a drawable resource's name or a bitmap's size.</summary>
