@@ -11,9 +11,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NorlaTia.Droid.Utils;
-using NorlaTia.Droid.Utils.Helper;
 using NorlaTia.Models;
-using NorlaTia.Utils.Helper;
 
 namespace NorlaTia.Droid
 {

@@ -4,6 +4,7 @@ using Android.Views;
 using Android.Widget;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using NorlaTia.Utils;
 
 namespace NorlaTia.Droid
@@ -46,8 +47,12 @@ namespace NorlaTia.Droid
         {
             grid = parentView.FindViewById<GridView>(Resource.Id.grid_background);
 
-            // Thumbnails are read from the assets folder named by the category, which is why CName
-            // is the folder name.
+            // Thumbnails are read from the assets folder named by the category, so CName is cut
+            // at the first dot and recased to the folder name, e.g. "WATERFALLS.jpg" becomes
+            // "Waterfalls"; an empty CName throws in First().
+            string catName = selectedCategory.CName.Split('.')[0].ToLower();
+            char letter = catName.First();
+            selectedCategory.CName = letter.ToString().ToUpper() + string.Join("", catName.Skip(1));
             bgList = BGCategoryFactory.GetBackgroundsList(Activity, selectedCategory.CName);
 
             adapter = new BackgroundAdapter(Activity, bgList);
@@ -57,7 +62,7 @@ namespace NorlaTia.Droid
 
         /// <summary>
         /// Returns false and shows a toast when nothing is picked; otherwise loads the full-size
-        /// image, stores it globally and saves it as JSON.
+        /// image and stores background and category both in AppContext and in user data.
         /// </summary>
         public bool isBackgroundSave()
         {
@@ -73,6 +78,10 @@ namespace NorlaTia.Droid
             AppContext.selectedBackground = background;
             String value = Newtonsoft.Json.JsonConvert.SerializeObject(background);
             AppContext.userDataHandler.saveStringValue(LocalConstants.BackgroundKey, value);
+            AppContext.selectedBgCategory = selectedCategory;
+            // The category image is dropped before saving, on the live selectedCategory as well.
+            selectedCategory.CImage = null;
+            AppContext.userDataHandler.saveStringValue(LocalConstants.CatgKey, Newtonsoft.Json.JsonConvert.SerializeObject(selectedCategory));
 
             return true;
         }

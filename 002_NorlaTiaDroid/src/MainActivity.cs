@@ -21,6 +21,7 @@ using System.Globalization;
 
 namespace NorlaTia.Droid
 {
+    [Activity(Icon = "@mipmap/icon", Label = "MainActivity", ScreenOrientation = ScreenOrientation.Portrait)]
     public class MainActivity : BaseActivity, LocalDBResultListener, SyncDataListener, IImageDownloader, IBreatherPhrasesDownloaderService
     {
         private const string TAG_HelpFragment = "HelpFragment";

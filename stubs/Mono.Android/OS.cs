@@ -279,6 +279,13 @@ namespace Android.Util
     public class TypedValue : Java.Lang.Object
     {
     }
+
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2
+    }
 }
 
 namespace Android.Text

@@ -298,6 +298,17 @@ namespace Android.Support.V7.Widget
 
         public Adapter GetAdapter() => adapter;
 
+        LayoutManager layoutManager;
+
+        public void SetLayoutManager(LayoutManager layout)
+        {
+            layoutManager = layout;
+        }
+
+        public abstract class LayoutManager : Java.Lang.Object
+        {
+        }
+
         void Bind()
         {
             RemoveAllViews();
@@ -341,6 +352,13 @@ namespace Android.Support.V7.Widget
             public View ItemView { get; }
 
             public int LayoutPosition { get; internal set; } = -1;
+        }
+    }
+
+    public class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public LinearLayoutManager(Context context)
+        {
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Widget;
@@ -145,6 +146,15 @@ namespace Android.Views
         public void SetBackgroundResource(int resid)
         {
             BackgroundResource = resid;
+        }
+
+        public Drawable Background { get; set; }
+
+        public Color BackgroundColor { get; private set; }
+
+        public void SetBackgroundColor(Color color)
+        {
+            BackgroundColor = color;
         }
 
         public bool RequestFocus()

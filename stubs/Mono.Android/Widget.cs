@@ -8,6 +8,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
+using Android.Util;
 using Android.Views;
 
 namespace Android.Widget
@@ -70,6 +71,13 @@ namespace Android.Widget
         public void SetTypeface(Typeface tf, TypefaceStyle style)
         {
             Typeface = tf;
+        }
+
+        public float TextSize { get; private set; }
+
+        public void SetTextSize(ComplexUnitType unit, float size)
+        {
+            TextSize = size;
         }
 
         public void SetSingleLine(bool singleLine)

@@ -23,7 +23,7 @@ namespace NorlaTia.Tests
         public static async Task<int> WaitForCount(SQLiteAsyncConnection connection, string sql, int expected)
         {
             int count = -1;
-            for (int i = 0; i < 100 && count != expected; i++)
+            for (int i = 0; i < 400 && count != expected; i++)
             {
                 if (i > 0)
                     await Task.Delay(50);

@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using NorlaTia.Droid.Utility;
 using NorlaTia.Models;
 
 namespace NorlaTia.Droid.Controls
@@ -150,6 +149,29 @@ namespace NorlaTia.Droid.Controls
             description = headerview.FindViewById<TextView>(Resource.Id.txtUtilisationLabel);
             gameQuestCountDescription = headerview.FindViewById<TextView>(Resource.Id.txtCountDescription);
 
+        }
+    }
+
+    public class AnsweredGameCategoryItemViewHolder : Android.Support.V7.Widget.RecyclerView.ViewHolder
+    {
+        public TextView txtCategoryTitle { get; set; }
+        public TextView txtQuestionCount { get; set; }
+
+        public AnsweredGameCategoryItemViewHolder(View itemview, Action<int> listener) : base(itemview)
+        {
+            txtCategoryTitle = itemview.FindViewById<TextView>(Resource.Id.txtCategoryTitle);
+            txtQuestionCount = itemview.FindViewById<TextView>(Resource.Id.txtQuestionCount);
+            itemview.Click += (sender, e) => listener(base.LayoutPosition);
+        }
+    }
+
+    public class AnsweredGameCategoryFooterViewHolder : Android.Support.V7.Widget.RecyclerView.ViewHolder
+    {
+        public ImageView imgLogo { get; set; }
+
+        public AnsweredGameCategoryFooterViewHolder(View footerview) : base(footerview)
+        {
+            imgLogo = footerview.FindViewById<ImageView>(Resource.Id.imgfooterLogo);
         }
     }
 }

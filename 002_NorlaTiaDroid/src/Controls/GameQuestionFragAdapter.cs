@@ -4,7 +4,6 @@ using Android.Support.V4.App;
 
 using Java.Lang;
 using NorlaTia.Models;
-using NorlaTia.Droid.Fragments.HomeFragments;
 
 namespace NorlaTia.Droid.Controls
 {

@@ -13,6 +13,7 @@ namespace NorlaTia.Droid.Fragments.GameFragments
 	using SQLite;
 
 	using System;
+	using AppContext = NorlaTia.Droid.AppContext;
 	using System.Linq;
 	using NorlaTia.Droid.Utils;
 	using NorlaTia.Models;
@@ -67,7 +68,7 @@ namespace NorlaTia.Droid.Fragments.GameFragments
             tvAnswerScore.Text = "Answer Worth $" + this.selectedGameCategory.gcc_score + " Biz Bucks!";
 
 			// True/false questions reuse the first two buttons and hide the third.
-			if (selectedQuestion.gc_type.Equals(QuestionType.Text.ToString()))
+			if (selectedQuestion.gc_type.Equals(QuestionType.TF.ToString()))
 			{
                 ((RadioButton)((ViewGroup)rgOptions).GetChildAt(0)).Text = "True";
 				((RadioButton)((ViewGroup)rgOptions).GetChildAt(1)).Text = "False";
@@ -127,13 +128,13 @@ namespace NorlaTia.Droid.Fragments.GameFragments
 				// The first two buttons map to "a"/"b" for multiple choice and "t"/"f" for
 				// anything else, so gc_answer must use the same codes or every answer counts as
 				// wrong.
-				answer = selectedQuestion.gc_type.Equals(NorlaTia.Models.QuestionType.MultipleChoice.ToString())?"a":"t";
+				answer = selectedQuestion.gc_type.Equals(NorlaTia.Models.QuestionType.MCQ.ToString())?"a":"t";
 				break;
 				case Resource.Id.rb_b:
-                answer = selectedQuestion.gc_type.Equals(NorlaTia.Models.QuestionType.MultipleChoice.ToString()) ? "b" : "f";
+                answer = selectedQuestion.gc_type.Equals(NorlaTia.Models.QuestionType.MCQ.ToString()) ? "b" : "f";
 				break;
 				// Only reachable when the third button is visible, which initViews hides for the
-				// Text (true/false) type.
+				// TF (true/false) type.
 				case Resource.Id.rb_third:
                 answer = "c";
 				break;

@@ -11,6 +11,7 @@ using Android.Content;
 namespace NorlaTia.Droid.Fragments.GameFragments
 {
 	using System;
+	using AppContext = NorlaTia.Droid.AppContext;
 	using System.Linq;
 	using System.Text;
 	using NorlaTia.Models;
@@ -80,7 +81,7 @@ namespace NorlaTia.Droid.Fragments.GameFragments
             tvResult.Text = this.GetString(Resource.String.txt_your_choice) + " \"" + selectedQuestion.GetUserSelectedOption() + "\"";
             // The chosen answer text is shown only for a wrong multiple-choice answer; for
             // true/false the choice line already carries it.
-            if (selectedQuestion.gc_type.Equals(NorlaTia.Models.QuestionType.MultipleChoice.ToString()) && selectedQuestion.is_correct != 1)
+            if (selectedQuestion.gc_type.Equals(NorlaTia.Models.QuestionType.MCQ.ToString()) && selectedQuestion.is_correct != 1)
             {
                 tvUserAnsweredTxt.Visibility = ViewStates.Visible;
                 tvUserAnsweredTxt.Text = selectedQuestion.GetUserSelectedAnswer();

@@ -21,8 +21,10 @@ namespace NorlaTia.Droid
     /// Shows the stored daily card for a chosen date, listing each string property as a tappable
     /// key and value row.
     /// </summary>
-    public class DemoFragment : Android.Support.V4.App.Fragment
+    public class DemoCardSelectionFragment : Android.Support.V4.App.Fragment
     {
+        /// <summary>A rule handed in before the view is made is shown at once.</summary>
+        public RulesInfo rule;
         View parentView;
         TextView txtView;
         List<string> datesList;
@@ -59,6 +61,10 @@ namespace NorlaTia.Droid
             month = DateTime.Now.Month;
             year = DateTime.Now.Year;
 
+            if (rule != null)
+            {
+                PopulateData(rule);
+            }
             return parentView;
         }
 
@@ -172,7 +178,7 @@ namespace NorlaTia.Droid
             UpdateDateDisplay();
         }
 
-        void OpenDatePicker()
+        public void OpenDatePicker()
         {
             // Month is stored 1-based, so it is shifted back to the picker's 0-based range.
             DatePickerDialog datePickDlg = new DatePickerDialog(Activity, DatePickerCallback, year, month-1, day);
@@ -403,8 +409,8 @@ namespace NorlaTia.Droid
         public class LocalOnclickListener : Java.Lang.Object, View.IOnClickListener
         {
             string key, value;
-            DemoFragment frag;
-            public LocalOnclickListener(DemoFragment frg, string k, string v)
+            DemoCardSelectionFragment frag;
+            public LocalOnclickListener(DemoCardSelectionFragment frg, string k, string v)
             {
                 value = v;
                 key = k;
