@@ -298,11 +298,9 @@ namespace Android.Support.V7.Widget
 
         public Adapter GetAdapter() => adapter;
 
-        LayoutManager layoutManager;
-
+        /// <summary>Nothing to keep: every row is bound and listed in order whatever the layout.</summary>
         public void SetLayoutManager(LayoutManager layout)
         {
-            layoutManager = layout;
         }
 
         public abstract class LayoutManager : Java.Lang.Object
