@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using NorlaTia.Models;
+using SQLite;
 using Xunit;
 
 namespace NorlaTia.Tests
@@ -63,12 +64,15 @@ namespace NorlaTia.Tests
             var connection = TestDatabase.New();
             await connection.CreateTableAsync<Card>();
 
-            LocalFileReader.SaveMorningCardsInDB(connection);
-            LocalFileReader.SaveOKCardsInDB(connection);
-            LocalFileReader.SaveYesNoCardsInDB(connection);
-            LocalFileReader.SaveInputTextCardsInDB(connection);
-            LocalFileReader.SaveDayEndCardsInDB(connection);
-            await TestDatabase.WaitForCount(connection, "select count(*) from Card", 20);
+            // Each loader's unawaited InsertAll runs in a transaction of its own; started together
+            // on one connection their savepoints interleave, so each is awaited before the next.
+            Action<SQLiteAsyncConnection>[] loaders = { LocalFileReader.SaveMorningCardsInDB, LocalFileReader.SaveOKCardsInDB,
+                LocalFileReader.SaveYesNoCardsInDB, LocalFileReader.SaveInputTextCardsInDB, LocalFileReader.SaveDayEndCardsInDB };
+            for (int i = 0; i < loaders.Length; i++)
+            {
+                loaders[i](connection);
+                await TestDatabase.WaitForCount(connection, "select count(*) from Card", 4 * (i + 1));
+            }
 
             var cards = await connection.Table<Card>().ToListAsync();
             Assert.Equal(20, cards.Count);
