@@ -499,11 +499,11 @@ namespace NorlaTia.Droid
                 minute = Convert.ToInt32(timeParams[1]);
                 // Converts the shown 12-hour time to the 24-hour value the picker takes. For
                 // example, "7:05 pm" gives 19:05 and "12:30 am" gives 0:30.
-                if ((timeParams[2]).Equals("pm") && hour < 12)
+                if ((timeParams[2]).Equals("pm", StringComparison.OrdinalIgnoreCase) && hour < 12)
                 {
                     hour += 12;
                 }
-                else if ((timeParams[2]).Equals("am") && hour == 12)
+                else if ((timeParams[2]).Equals("am", StringComparison.OrdinalIgnoreCase) && hour == 12)
                 {
                     hour = 0;
                 }
