@@ -68,6 +68,8 @@ namespace NorlaTia.Device
             // Since .NET 8, SpecialFolder.Personal is $HOME/Documents, and "" when that folder is missing.
             dataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
+            // The phone's external storage (Environment.ExternalStorageDirectory) is mounted.
+            Directory.CreateDirectory(Path.Combine(dataFolder, "Documents", "sdcard"));
             Environment.SetEnvironmentVariable("HOME", dataFolder);
             var app = Assembly.Load("NorlaTiaDroid");
             var library = Assembly.Load("NorlaTia");

@@ -76,7 +76,8 @@ namespace Java.IO
     {
         public File(string path)
         {
-            Path = path;
+            // Like java.io.File, a trailing separator is dropped.
+            Path = path.Length > 1 ? path.TrimEnd('/') : path;
         }
 
         public File(File dir, string name)
