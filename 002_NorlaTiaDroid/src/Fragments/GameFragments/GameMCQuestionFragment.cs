@@ -163,6 +163,8 @@ namespace NorlaTia.Droid.Fragments.GameFragments
             if (AppContext.UserGameStats == null)
                 return;
 
+			// GetUserNextLevel adds the question's score itself, so it is asked before the balance changes, for a right answer.
+			int newLevel = selectedQuestion.is_correct == 1 ? MyBizGameUtils.GetUserNextLevel(AppContext.UserGameStats, this.selectedQuestion) : 0;
             if (selectedQuestion.is_correct == 1)
             {
                 AppContext.UserGameStats.total_score = AppContext.UserGameStats.total_score + this.selectedGameCategory.gcc_score;
@@ -177,7 +179,6 @@ namespace NorlaTia.Droid.Fragments.GameFragments
 			AppContext.UserGameStats.total_answers_questions++;
 
 			//Check for level uppgrade
-			int newLevel = MyBizGameUtils.GetUserNextLevel(AppContext.UserGameStats, this.selectedQuestion);
 			// The level only rises, never falls; the flag is reset on every answer so a stale true
 			// from an earlier question is not reused.
 			if (newLevel > AppContext.UserGameStats.current_level)
