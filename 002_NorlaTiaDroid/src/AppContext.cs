@@ -352,7 +352,10 @@ namespace NorlaTia.Droid
                      connection.CreateTableAsync<VideoInfo>().ContinueWith((arg) =>
                      {
                         userDataHandler.saveIntValue(AppConstants.VIDEO_SERVER_FILE_VERSION_KEY, videoDataFileVersion);
-                        connection.InsertAllAsync(list);
+                        // No transaction of its own: on a new install the rules' InsertAll runs on
+                        // the same pooled connection meanwhile, and two interleaved savepoint
+                        // transactions there can leave a whole table uncommitted.
+                        connection.InsertAllAsync(list, false);
                         connection.ExecuteScalarAsync<int>("select count(*) from VideoInfo").ContinueWith((t) =>
                         {
                            Console.Write(string.Format("Found '{0}' stock items.", t.Result));
