@@ -32,7 +32,7 @@ namespace NorlaTia.Tests
         static Reply Service(int version) => Reply.To(r => VideoDataDownloadService.DownloadVideosData(r, version));
 
         /// <summary>
-        /// A new install whose first start has written its tables, then a signed-up user saved and
+        /// A new install whose first start has written its tables, then a signed-up user saved as login saves it and
         /// the app started again: MainActivity opens on the saved user.
         /// </summary>
         internal static Device.Device BootSignedIn(Action<UserDataHandler> save = null)
@@ -42,7 +42,7 @@ namespace NorlaTia.Tests
             int videos = Service(0).As<List<VideoInfo>>().Count;
             Assert.True(device.WaitFor(() => Count(device, "RulesInfo") == 121 && Count(device, "VideoInfo") == videos, 20));
             var prefs = new UserDataHandler();
-            prefs.saveStringValue(LocalConstants.UserKey, JsonConvert.SerializeObject(TestService.NewUser()));
+            prefs.saveStringValue(LocalConstants.UserKey, JsonConvert.SerializeObject(User.SetUserDefaultValues(TestService.NewUser())));
             save?.Invoke(prefs);
             device = Device.Device.Boot(folder);
             Assert.IsType<MainActivity>(device.TopActivity);
