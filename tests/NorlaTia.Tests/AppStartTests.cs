@@ -45,7 +45,7 @@ namespace NorlaTia.Tests
 
             device = Device.Device.Boot(folder);
             Assert.IsType<MainActivity>(device.TopActivity);
-            Assert.Contains("tvCardTime", device.Screen());
+            Assert.Contains("txt_done", device.Screen()); // the My Day tab, whose cards may not be due yet
             Assert.Empty(device.Errors);
         }
     }
