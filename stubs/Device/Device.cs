@@ -35,6 +35,62 @@ namespace NorlaTia.Device
         {
         }
 
+        static Device()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new NetworkWatch());
+        }
+
+        /// <summary>
+        /// The app's HTTP calls in flight. The app reads its data folder when an answer comes, so a
+        /// boot first lets the last app's calls end, as if its process were killed only then.
+        /// </summary>
+        sealed class NetworkWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            static readonly HashSet<object> requests = new HashSet<object>();
+            static readonly Stopwatch sinceLast = Stopwatch.StartNew();
+
+            public static void WaitForQuiet()
+            {
+                var clock = Stopwatch.StartNew();
+                while (clock.Elapsed.TotalSeconds < 20)
+                {
+                    lock (requests)
+                    {
+                        if (requests.Count == 0 && sinceLast.ElapsedMilliseconds >= 300)
+                            return;
+                    }
+                    Thread.Sleep(10);
+                }
+            }
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                object request = e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value);
+                lock (requests)
+                {
+                    if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                        requests.Add(request);
+                    else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                        requests.Remove(request);
+                    sinceLast.Restart();
+                }
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
+            }
+        }
+
         public static void Main(string[] args)
         {
             string folder = args.Length > 0 ? args[0]
@@ -65,6 +121,7 @@ namespace NorlaTia.Device
         /// <summary>Boots a clean phone on the data folder and starts the app's launcher activity.</summary>
         public static Device Boot(string dataFolder)
         {
+            NetworkWatch.WaitForQuiet();
             // Since .NET 8, SpecialFolder.Personal is $HOME/Documents, and "" when that folder is missing.
             dataFolder = Path.GetFullPath(dataFolder);
             Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
