@@ -17,7 +17,7 @@ namespace NorlaTia.Tests
     /// </summary>
     public class NotificationTests
     {
-        /// <summary>The day starts an hour before the current hour, so its cards are mostly still to come; it ends two hours after that.</summary>
+        /// <summary>The day starts an hour before the current hour, so its cards are mostly still to come; it ends three hours after that, so a card still to come is within it even when the hour turns during the tests.</summary>
         static readonly DateTime Start = DateTime.Today.AddHours(DateTime.Now.Hour).AddHours(-1);
 
         /// <summary>A new user logged in, today's rule loaded, and the day's times set in Edit Settings.</summary>
@@ -31,7 +31,7 @@ namespace NorlaTia.Tests
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity && AppContext.todayCardRule != null && device.Alarms.Count > 0));
             foreach (var command in new[] { "tap btnEditSettings", "tap lytGender", "choose 0", "button positive", "tap lytDOB", "date 1990-05-04",
                 "button positive", "tap lytStartTime", "time " + Start.ToString("H:mm"), "button positive", "tap lytEndTime",
-                "time " + Start.AddHours(2).ToString("H:mm"), "button positive", "tap btnSave" })
+                "time " + Start.AddHours(3).ToString("H:mm"), "button positive", "tap btnSave" })
             {
                 device.Do(command);
             }
@@ -111,7 +111,7 @@ namespace NorlaTia.Tests
             device.Do("tap btnEditSettings");
             // After the day's end a card is silent; within the user's day it sounds.
             var last = CardAlarms(device).Last();
-            Assert.True(last.At > Start.AddHours(2));
+            Assert.True(last.At > Start.AddHours(3));
             device.Do("fire " + last.N);
             Assert.Null(Assert.Single(device.Notifications).Sound);
             var first = CardAlarms(device).First();

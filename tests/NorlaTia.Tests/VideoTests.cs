@@ -40,7 +40,7 @@ namespace NorlaTia.Tests
             string folder = AppStartTests.NewDataFolder();
             var device = Device.Device.Boot(folder);
             int videos = Service(0).As<List<VideoInfo>>().Count;
-            Assert.True(device.WaitFor(() => Count(device, "RulesInfo") == 121 && Count(device, "VideoInfo") == videos, 20));
+            Assert.True(device.WaitFor(() => Count(device, "RulesInfo") == 121 && Count(device, "VideoInfo") == videos, 20), "rules and videos: " + Count(device, "RulesInfo") + ", " + Count(device, "VideoInfo") + " of " + videos);
             var prefs = new UserDataHandler();
             prefs.saveStringValue(LocalConstants.UserKey, JsonConvert.SerializeObject(User.SetUserDefaultValues(TestService.NewUser())));
             save?.Invoke(prefs);
