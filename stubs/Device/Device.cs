@@ -38,6 +38,10 @@ namespace NorlaTia.Device
         static Device()
         {
             DiagnosticListener.AllListeners.Subscribe(new NetworkWatch());
+            // The app blocks pool threads while it waits (sqlite-net's locked connection, .Result);
+            // with the two threads of a small machine an answer's continuation could wait seconds.
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), ports);
         }
 
         /// <summary>
@@ -56,7 +60,7 @@ namespace NorlaTia.Device
                 {
                     lock (requests)
                     {
-                        if (requests.Count == 0 && sinceLast.ElapsedMilliseconds >= 300)
+                        if (requests.Count == 0 && sinceLast.ElapsedMilliseconds >= 500)
                             return;
                     }
                     Thread.Sleep(10);
