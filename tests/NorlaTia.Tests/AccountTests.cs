@@ -24,14 +24,14 @@ namespace NorlaTia.Tests
         static string NewEmail() => Guid.NewGuid().ToString("N") + "@test.example";
 
         /// <summary>Boots the folder and logs the user in; waits until today's rule is saved, so a reboot finds no write running.</summary>
-        static Device.Device LogIn(User user, string folder = null)
+        internal static Device.Device LogIn(User user, string folder = null)
         {
             var device = Device.Device.Boot(folder ?? AppStartTests.NewDataFolder());
             device.Do("type edt_Logemail " + user.Email);
             device.Do("type edt_Logpassword secret");
             device.Do("tap btn_Login");
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity
-                && !string.IsNullOrEmpty(new UserDataHandler().getStringValue(LocalConstants.TodayRuleKey))));
+                && !string.IsNullOrEmpty(new UserDataHandler().getStringValue(LocalConstants.TodayRuleKey)), 20));
             return device;
         }
 

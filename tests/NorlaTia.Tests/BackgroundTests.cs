@@ -23,16 +23,7 @@ namespace NorlaTia.Tests
         static string Image(Device.Device device, string id) => ((ImageView)device.Find(id)).Image;
 
         /// <summary>A new user logged in, with today's rule loaded.</summary>
-        static Device.Device LoggedIn(string folder)
-        {
-            var user = TestService.NewUser();
-            var device = Device.Device.Boot(folder);
-            device.Do("type edt_Logemail " + user.Email);
-            device.Do("type edt_Logpassword secret");
-            device.Do("tap btn_Login");
-            Assert.True(device.WaitFor(() => device.TopActivity is MainActivity && !string.IsNullOrEmpty(Pref(LocalConstants.TodayRuleKey))));
-            return device;
-        }
+        static Device.Device LoggedIn(string folder) => AccountTests.LogIn(TestService.NewUser(), folder);
 
         static void OpenBackgrounds(Device.Device device)
         {

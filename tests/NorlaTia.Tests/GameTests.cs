@@ -41,12 +41,7 @@ namespace NorlaTia.Tests
 
         void SignIn()
         {
-            var user = TestService.NewUser();
-            device = Device.Device.Boot(AppStartTests.NewDataFolder());
-            Do("type edt_Logemail " + user.Email);
-            Do("type edt_Logpassword secret");
-            Do("tap btn_Login");
-            Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
+            device = AccountTests.LogIn(TestService.NewUser());
         }
 
         void OpenMyBiz()

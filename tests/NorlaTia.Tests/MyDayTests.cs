@@ -25,12 +25,8 @@ namespace NorlaTia.Tests
 
         static Device.Device LogIn(string folder = null)
         {
-            var user = TestService.NewUser();
-            var device = Device.Device.Boot(folder ?? AppStartTests.NewDataFolder());
-            device.Do("type edt_Logemail " + user.Email);
-            device.Do("type edt_Logpassword secret");
-            device.Do("tap btn_Login");
-            Assert.True(device.WaitFor(() => device.TopActivity is MainActivity && AppContext.todayCardRule != null, 20));
+            var device = AccountTests.LogIn(TestService.NewUser(), folder);
+            Assert.True(device.WaitFor(() => AppContext.todayCardRule != null));
             return device;
         }
 

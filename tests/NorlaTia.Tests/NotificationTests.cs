@@ -23,12 +23,8 @@ namespace NorlaTia.Tests
         /// <summary>A new user logged in, today's rule loaded, and the day's times set in Edit Settings.</summary>
         static Device.Device SignedIn()
         {
-            var user = TestService.NewUser();
-            var device = Device.Device.Boot(AppStartTests.NewDataFolder());
-            device.Do("type edt_Logemail " + user.Email);
-            device.Do("type edt_Logpassword secret");
-            device.Do("tap btn_Login");
-            Assert.True(device.WaitFor(() => device.TopActivity is MainActivity && AppContext.todayCardRule != null && device.Alarms.Count > 0));
+            var device = AccountTests.LogIn(TestService.NewUser());
+            Assert.True(device.WaitFor(() => AppContext.todayCardRule != null && device.Alarms.Count > 0));
             foreach (var command in new[] { "tap btnEditSettings", "tap lytGender", "choose 0", "button positive", "tap lytDOB", "date 1990-05-04",
                 "button positive", "tap lytStartTime", "time " + Start.ToString("H:mm"), "button positive", "tap lytEndTime",
                 "time " + Start.AddHours(3).ToString("H:mm"), "button positive", "tap btnSave" })
