@@ -283,6 +283,7 @@ namespace NorlaTia.Droid
             // The JSON is stored under LocalConstants.UserKey. Whatever reads that key must use
             // the same User shape.
             AppContext.userDataHandler.saveStringValue(LocalConstants.UserKey, jsonData);
+            AppContext.userDataHandler.saveStringValue(AppConstants.User_Email_Key, AppContext.user.Email);
             //Scheduling per new settings 
             if ((AppContext.isNotification == false))
             {

@@ -213,10 +213,15 @@ namespace NorlaTia.Droid
 
                     // if do replay after background scenario. Pickup random question and reload  
                     var rand = new Random();
-                    // Next(list.Count) gives a value from 0 to Count-1. The list is known to be
-                    // non-empty here, so the index is always valid.
-                    int index = rand.Next(list.Count);
-                    selectedQuestion = list[index];
+                    // Only unanswered questions are offered; with none left the play is closed, as
+                    // a replay with no local question is.
+                    var unanswered = list.FindAll(question => !question.isAnswered);
+                    if (unanswered.Count == 0) {
+                        Activity.Finish();
+                        return;
+                    }
+                    int index = rand.Next(unanswered.Count);
+                    selectedQuestion = unanswered[index];
                     LoadGameQuestionFragment(selectedQuestion);
                 } else {// list is null or count is 0
                     // An HTTP 401 sends the user to login. The flags clear the task so back cannot

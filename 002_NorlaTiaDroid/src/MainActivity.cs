@@ -258,6 +258,7 @@ namespace NorlaTia.Droid
             SetupBottombarState(btnMyBiz);
             btnShareScreen.Visibility = ViewStates.Gone;
             btnEditSettings.Visibility = ViewStates.Gone;
+            tvSelectDate.Visibility = ViewStates.Gone;
 
             var transaction = SupportFragmentManager.BeginTransaction();
             gameSelectionFragment = new Fragments.GameSelectionFragment();
@@ -269,6 +270,7 @@ namespace NorlaTia.Droid
             SetupBottombarState(btnVideo);
             btnShareScreen.Visibility = ViewStates.Gone;
             btnEditSettings.Visibility = ViewStates.Gone;
+            tvSelectDate.Visibility = ViewStates.Gone;
 
             var transaction = SupportFragmentManager.BeginTransaction();
             videoFrag = new Fragments.VideoSelectionFragment();

@@ -31,7 +31,7 @@ namespace NorlaTia.Droid
             SetText(Resource.Id.tvProfileStartTime, user.StartTime);
             SetText(Resource.Id.tvProfileEndTime, user.EndTime);
             SetText(Resource.Id.tvProfileScreenEffect, user.ScreenEffect);
-            SetText(Resource.Id.tvProfileBackground, AppContext.selectedBgCategory == null ? "" : AppContext.selectedBgCategory.CName);
+            SetText(Resource.Id.tvProfileBackground, AppContext.selectedBgCategory == null ? "" : AppContext.selectedBgCategory.CName.Split('.')[0]);
         }
 
         void SetText(int viewId, string text)

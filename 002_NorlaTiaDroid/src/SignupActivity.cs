@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -105,7 +106,7 @@ namespace NorlaTia.Droid
 
                     try
                     {
-                        DateTime date = new DateTime(year, month, day);
+                        DateTime date = DateTime.ParseExact(tvDOB.Text, "dd MMM, yyyy", CultureInfo.InvariantCulture);
                         datePicker.DateTime = date;
                     }
                     catch (Exception e)

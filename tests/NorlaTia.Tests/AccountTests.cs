@@ -128,6 +128,9 @@ namespace NorlaTia.Tests
             device.Do("type txtSignUpConfPassword secret");
             ChooseGenderAndBirthDate(device);
             Assert.Equal("04 Mar, 1990", Shown(device, "txtSignUpDOB"));
+            device.Do("tap lytDOB");
+            Assert.Contains("1990-03-04", device.Screen());
+            device.Do("button negative");
             device.Do("tap btnSignUp");
 
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
@@ -238,6 +241,8 @@ namespace NorlaTia.Tests
             Assert.Equal(user.FirstName, Shown(device, "tvFname"));
             Assert.Equal(user.Email, Shown(device, "tvEmail"));
             device.Do("type tvFname Anna");
+            string email = NewEmail();
+            device.Do("type tvEmail " + email);
             ChooseGenderAndBirthDate(device);
             device.Do("tap lytEndTime");
             Assert.Contains("TimePicker 18:30", device.Screen());
@@ -265,7 +270,8 @@ namespace NorlaTia.Tests
             Assert.Equal("7:05 pm", Shown(device, "tvProfileEndTime"));
             Assert.Equal(S(Resource.String.screen_effect_spotlight), Shown(device, "tvProfileScreenEffect"));
             Assert.Equal("7:05 pm", SavedUser().EndTime);
-            var onService = Reply.To(r => UserAccountHandler.LoginUser(new LoginRequestPayloadModel(user.Email, "secret"), r)).As<User>();
+            Assert.Equal(email, prefs.getStringValue(AppConstants.User_Email_Key));
+            var onService = Reply.To(r => UserAccountHandler.LoginUser(new LoginRequestPayloadModel(email, "secret"), r)).As<User>();
             Assert.Equal("Anna", onService.FirstName);
             Assert.Equal("04 Mar, 1990", onService.DOB);
             Assert.Empty(device.Errors);

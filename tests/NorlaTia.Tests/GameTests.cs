@@ -171,6 +171,12 @@ namespace NorlaTia.Tests
             }
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
             Assert.Empty(Stored(1));
+
+            // Opened again, the finished category has no question left to play.
+            OpenMyBiz();
+            Do("tap text:Sales Basics");
+            Do("tap btn_play");
+            Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
             Assert.Empty(device.Errors);
         }
 
