@@ -329,8 +329,7 @@ namespace NorlaTia.Device
             {
                 "positive" => DialogButtonType.Positive,
                 "negative" => DialogButtonType.Negative,
-                "neutral" => DialogButtonType.Neutral,
-                _ => throw new DeviceException("button positive|negative|neutral")
+                _ => throw new DeviceException("button positive|negative")
             };
             var dialog = Alert();
             if (dialog.GetButton((int)which) == null)

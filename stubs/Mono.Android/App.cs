@@ -15,8 +15,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -24,9 +22,7 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
-        public bool NoHistory { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
@@ -35,8 +31,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
@@ -48,7 +42,6 @@ namespace Android.App
         }
 
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
         public int Priority { get; set; }
     }
 
@@ -775,8 +768,7 @@ namespace Android.App
 
     public enum ProgressDialogStyle
     {
-        Spinner = 0,
-        Horizontal = 1
+        Spinner = 0
     }
 
     public class ProgressDialog : AlertDialog
@@ -856,8 +848,7 @@ namespace Android.App
     #region System services
     public enum AlarmType
     {
-        RtcWakeup = 0,
-        Rtc = 1
+        RtcWakeup = 0
     }
 
     /// <summary>Keeps the pending alarms in Host.Alarms; setting one for the same PendingIntent replaces it.</summary>
@@ -886,8 +877,7 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        UpdateCurrent = 0x8000000,
-        CancelCurrent = 0x10000000
+        UpdateCurrent = 0x8000000
     }
 
     /// <summary>

@@ -103,20 +103,13 @@ namespace Android.Content
 
     public enum TrimMemory
     {
-        Complete = 80,
-        Moderate = 60,
-        Background = 40,
-        UiHidden = 20,
-        RunningCritical = 15,
-        RunningLow = 10,
-        RunningModerate = 5
+        UiHidden = 20
     }
 
     public enum DialogButtonType
     {
         Positive = -1,
-        Negative = -2,
-        Neutral = -3
+        Negative = -2
     }
 
     public class DialogClickEventArgs : EventArgs

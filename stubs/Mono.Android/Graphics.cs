@@ -34,7 +34,6 @@ namespace Android.Graphics
         public class CompressFormat : Java.Lang.Object
         {
             public static readonly CompressFormat Png = new CompressFormat();
-            public static readonly CompressFormat Jpeg = new CompressFormat();
         }
 
         internal static Bitmap Of(int width, int height, byte[] source) => new Bitmap(width, height, source);

@@ -43,7 +43,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         N = 24,
-        O = 26,
         P = 28
     }
 
@@ -83,8 +82,6 @@ namespace Android.Net
 
         /// <summary>The file on this machine that the uri stands for (file: and file-provider uris), or null.</summary>
         public string LocalFile { get; }
-
-        public string Scheme => text.Contains(':') ? text.Substring(0, text.IndexOf(':')) : null;
 
         public string Path => System.Uri.TryCreate(text, UriKind.Absolute, out var u) ? System.Uri.UnescapeDataString(u.AbsolutePath) : text;
 

@@ -296,8 +296,6 @@ namespace Android.Support.V7.Widget
             Bind();
         }
 
-        public Adapter GetAdapter() => adapter;
-
         /// <summary>Nothing to keep: every row is bound and listed in order whatever the layout.</summary>
         public void SetLayoutManager(LayoutManager layout)
         {

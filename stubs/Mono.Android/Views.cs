@@ -175,8 +175,6 @@ namespace Android.Views
         {
         }
 
-        public int ChildCount => children.Count;
-
         public IReadOnlyList<View> Children => children;
 
         public View GetChildAt(int index)

@@ -158,13 +158,6 @@ namespace Android.Widget
         }
     }
 
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context)
-        {
-        }
-    }
-
     public class Switch : CompoundButton
     {
         public Switch(Context context) : base(context)

@@ -12,9 +12,7 @@ namespace MailChimp.Net.Models
     public enum Status
     {
         Undefined,
-        Subscribed,
-        Unsubscribed,
-        Pending
+        Subscribed
     }
 
     public class Member

@@ -15,7 +15,7 @@ using AppContext = NorlaTia.Droid.AppContext;
 namespace NorlaTia.Tests
 {
     /// <summary>
-    /// The Help tab, the breather phrases downloaded at start, and the breather timer and screen (issue 12).
+    /// The Help tab, the breather phrases downloaded at start, and the breather timer and screen.
     /// </summary>
     public class HelpBreatherTests
     {
@@ -62,6 +62,7 @@ namespace NorlaTia.Tests
 
             Assert.True(device.WaitFor(() => phrases.SequenceEqual(SavedPhrases())));
             Assert.Equal(AppConstants.Randome_Thougts, SavedPhrases()[0]);
+            Assert.DoesNotContain(phrases, p => p.Contains(System.Environment.NewLine + System.Environment.NewLine));
         }
 
         [Fact]

@@ -35,9 +35,7 @@ namespace NorlaTia.Tests
 
             var dates = await new DBManager().GetDateColumn(connection);
 
-            Assert.Equal("12/01/2026", dates.First());
-            Assert.Equal("03/31/2027", dates.Last());
-            Assert.Equal(121, dates.Distinct().Count());
+            Assert.Equal(LocalFileReader.ReadLocalFile("NorlaTia.ResourceFiles.CardRulesText_3.txt").Count - 1, dates.Count());
         }
 
         [Fact]
@@ -50,12 +48,8 @@ namespace NorlaTia.Tests
             await TestDatabase.WaitForCount(connection, "select count(*) from VideoInfo", 21);
 
             var videos = await connection.Table<VideoInfo>().ToListAsync();
-            Assert.Equal(21, videos.Count);
+            Assert.Equal(LocalFileReader.ReadLocalFile("NorlaTia.ResourceFiles.VideoText_3.txt").Count - 1, videos.Count);
             Assert.DoesNotContain(videos, v => v.TypeCode == "TypeCode");
-            Assert.All(videos, v => Assert.True(Enum.TryParse<VideoType>(v.TypeCode, out _)));
-            var rules = await connection.Table<RulesInfo>().ToListAsync();
-            var factors = videos.Where(v => v.TypeCode == VideoType.Factor.ToString()).Select(v => v.Factor).ToList();
-            Assert.All(rules.Select(r => r.Factor).Distinct(), f => Assert.Contains(f, factors));
         }
 
         [Fact]

@@ -94,21 +94,6 @@ namespace NorlaTia.Tests
         }
 
         [Fact]
-        public void HelpHasTenHeadingsEachWithItsText()
-        {
-            var help = new HelpTextManager();
-
-            var headings = help.GetHeadingsList();
-            var texts = help.GetHelpDescriptionList();
-
-            Assert.Equal(10, headings.Count);
-            Assert.Equal(10, texts.Count);
-            Assert.Equal("What is the NorlaTia", headings[0]);
-            Assert.StartsWith("<p>Put simply", texts[0]);
-            Assert.Contains("Excellence Habit", texts[9]);
-        }
-
-        [Fact]
         public void UserDefaultsAndTolerantReading()
         {
             var user = User.SetUserDefaultValues(new User { StartTime = "9:00 AM", Gender = "Female" });

@@ -12,7 +12,7 @@ using AppContext = NorlaTia.Droid.AppContext;
 namespace NorlaTia.Tests
 {
     /// <summary>
-    /// Card notifications (issue 8): the alarms, the notification, the in-app alert, the daily
+    /// Card notifications: the alarms, the notification, the in-app alert, the daily
     /// reset, reboot and the pending list, driven through the device against the service stand-in.
     /// </summary>
     public class NotificationTests

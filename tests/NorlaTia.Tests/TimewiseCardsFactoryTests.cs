@@ -77,11 +77,9 @@ namespace NorlaTia.Tests
         public async Task NoCardIsDueInTheHalfHourBeforeTheDayStarts()
         {
             var soon = DateTime.Now.AddMinutes(10);
-            if (soon.Date != DateTime.Today)
-                return; // the start would fall on the next day
             var cards = TimewiseCardsFactory.GetAllCardsList(await Rule(), "6:30 AM");
 
-            var due = TimewiseCardsFactory.FilterCardsWithTimeLimit(cards, "12/31/2030 11:00 PM", soon.ToString("h:mm tt", CultureInfo.InvariantCulture));
+            var due = TimewiseCardsFactory.FilterCardsWithTimeLimit(cards, "12/31/2030 11:00 PM", soon.ToString("MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture));
 
             Assert.Empty(due);
         }

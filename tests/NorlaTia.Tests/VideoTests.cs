@@ -16,7 +16,7 @@ using AppContext = NorlaTia.Droid.AppContext;
 namespace NorlaTia.Tests
 {
     /// <summary>
-    /// The video list that the app downloads at start, and the Video tab (issue 10).
+    /// The video list that the app downloads at start, and the Video tab.
     /// </summary>
     public class VideoTests
     {
