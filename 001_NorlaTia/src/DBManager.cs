@@ -200,23 +200,23 @@ namespace NorlaTia
                     // step with the enum.
                     if (morningGlows.Count == 0)
                     {
-                        ResetIsSelectedFlag(connection, 1);
+                        await ResetIsSelectedFlag(connection, 1);
                     }
                     if (yesNos.Count == 0)
                     {
-                        ResetIsSelectedFlag(connection, 3);
+                        await ResetIsSelectedFlag(connection, 3);
                     }
                     if (textInputs.Count == 0)
                     {
-                        ResetIsSelectedFlag(connection, 4);
+                        await ResetIsSelectedFlag(connection, 4);
                     }
                     if (oks.Count == 0)
                     {
-                        ResetIsSelectedFlag(connection, 2);
+                        await ResetIsSelectedFlag(connection, 2);
                     }
                     if (dayEnds.Count == 0)
                     {
-                        ResetIsSelectedFlag(connection, 5);
+                        await ResetIsSelectedFlag(connection, 5);
                     }
                 }
 

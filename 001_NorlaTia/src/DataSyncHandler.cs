@@ -26,10 +26,10 @@ namespace NorlaTia
                     if (result.data != null)
                     {
                         // data is turned into a string and parsed again with the user settings, so
-                        // errors are swallowed. If data is not a JSON object, syncResponse may be
-                        // null and the next line throws.
+                        // errors are swallowed. Data that is not a JSON object parses to null and
+                        // counts as a failed sync.
                         SyncDataResponseModel syncResponse = JsonConvert.DeserializeObject<SyncDataResponseModel>(Convert.ToString(result.data), User.UserSerializerSettings);
-                        listener.UpdateAfterSyncData(syncResponse.status, syncResponse.message);
+                        listener.UpdateAfterSyncData(syncResponse != null && syncResponse.status, syncResponse?.message ?? result.message);
                     }
                     else
                     {
@@ -38,8 +38,7 @@ namespace NorlaTia
                 }
                 else
                 {
-                    // Passes a null message when the request reports failure.
-                    listener.UpdateAfterSyncData(false, null);
+                    listener.UpdateAfterSyncData(false, result.message);
                 }
             });
         }

@@ -27,7 +27,12 @@ namespace NorlaTia
                         // Only code 200 with a non-null user counts as signed in; any other code,
                         // or 200 without a user, is reported as a failure with null user and the
                         // service's message and code.
-                        if (payModel.code == 200 && payModel.user != null)
+                        // An empty body parses to null: a failure with no message of the service's.
+                        if (payModel == null)
+                        {
+                            listener.UpdateUIAfterLogin(null, null, 0);
+                        }
+                        else if (payModel.code == 200 && payModel.user != null)
                         {
                             User user = payModel.user;
                             // The token is stored in AppConfig before the UI is told, so a call
@@ -79,7 +84,11 @@ namespace NorlaTia
                     {
                         var payModel = JsonConvert.DeserializeObject<RegisterUserResponseModel>(Convert.ToString(result.data), User.UserSerializerSettings);
 
-                        if (payModel.code == 200 && payModel.user != null)
+                        if (payModel == null)
+                        {
+                            listener.UpdateUIAfterLogin(null, null, 0);
+                        }
+                        else if (payModel.code == 200 && payModel.user != null)
                         {
                             User user = payModel.user;
                             // A new account is signed in at once: its token replaces any stored
@@ -120,7 +129,7 @@ namespace NorlaTia
                         var payModel = JsonConvert.DeserializeObject<ResetPasswordResponseModel>(Convert.ToString(result.data), User.UserSerializerSettings);
                         // Success is the service's own status flag, not the HTTP outcome, so a
                         // delivered response can still report false.
-                        listener.UpdateUIAfterPasswordRest(payModel.status, payModel.message);
+                        listener.UpdateUIAfterPasswordRest(payModel != null && payModel.status, payModel?.message);
                     }
                     else
                     {
@@ -156,7 +165,11 @@ namespace NorlaTia
                         // unchanged, even when the returned user carries one.
                         var payModel = JsonConvert.DeserializeObject<RegisterUserResponseModel>(Convert.ToString(result.data), User.UserSerializerSettings);
 
-                        if (payModel.code == 200 && payModel.user != null)
+                        if (payModel == null)
+                        {
+                            listener.UpdateUIAfterLogin(null, null, 0);
+                        }
+                        else if (payModel.code == 200 && payModel.user != null)
                         {
                             User _user = payModel.user;
                             listener.UpdateUIAfterLogin(_user, payModel.message, payModel.code);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using NorlaTia.Network;
 using Xunit;
@@ -83,13 +84,55 @@ namespace NorlaTia.Tests
             var manager = new UserAccountManager();
             var user = new User { FirstName = "Bo", Email = System.Guid.NewGuid().ToString("N") + "@test.example", Password = "pw" };
 
-            var registered = Reply.To(r => manager.RegisterUser(user, r)).As<User>();
-            Assert.Equal((user.Email, "Bo"), (registered.Email, registered.FirstName));
-            Assert.Null(Reply.To(r => manager.RegisterUser(user, r)).Data);
+            var reply = Reply.To(r => manager.RegisterUser(user, r));
+            var registered = reply.As<User>();
+            Assert.Equal((user.Email, "Bo", 200), (registered.Email, registered.FirstName, reply.Code));
+            var taken = Reply.To(r => manager.RegisterUser(user, r));
+            Assert.Null(taken.Data);
+            Assert.NotEqual(200, taken.Code);
 
-            var loggedIn = Reply.To(r => manager.LoginUser(new User { Email = user.Email, Password = "pw" }, r)).As<User>();
-            Assert.Equal(registered.UserId, loggedIn.UserId);
+            reply = Reply.To(r => manager.LoginUser(new User { Email = user.Email, Password = "pw" }, r));
+            var loggedIn = reply.As<User>();
+            Assert.Equal((registered.UserId, 200), (loggedIn.UserId, reply.Code));
             Assert.False(string.IsNullOrEmpty(loggedIn.Token));
+        }
+
+        [Fact]
+        public void AnEmptySuccessfulReplyStillAnswersAsAFailure()
+        {
+            var empty = new HttpListener();
+            string url = "http://127.0.0.1:" + TestService.FreePort() + "/";
+            empty.Prefixes.Add(url);
+            empty.Start();
+            Task.Run(async () =>
+            {
+                while (empty.IsListening)
+                {
+                    var context = await empty.GetContextAsync();
+                    context.Response.StatusCode = 200;
+                    context.Response.Close();
+                }
+            });
+            string loginUrl = AppConfig.LoginUrl, registerUrl = AppConfig.RegisterUrl, syncUrl = AppConfig.SyncRecordsURL;
+            AppConfig.LoginUrl = AppConfig.RegisterUrl = AppConfig.SyncRecordsURL = url;
+            try
+            {
+                var user = new User { Email = "bo@test.example", Password = "pw" };
+                foreach (var reply in new[] { Reply.To(r => new UserAccountManager().LoginUser(user, r)), Reply.To(r => new UserAccountManager().RegisterUser(user, r)),
+                    Reply.To(r => UserAccountHandler.LoginUser(new LoginRequestPayloadModel(user.Email, "pw"), r)) })
+                {
+                    Assert.Null(reply.Data);
+                    Assert.NotEqual(200, reply.Code);
+                }
+                Assert.False(Reply.To(r => DataSyncHandler.SyncUserResponses(1, new List<RulesInfo>(), AppConstants.OS_Android, r)).Status);
+            }
+            finally
+            {
+                AppConfig.LoginUrl = loginUrl;
+                AppConfig.RegisterUrl = registerUrl;
+                AppConfig.SyncRecordsURL = syncUrl;
+                empty.Stop();
+            }
         }
 
         [Fact]

@@ -67,7 +67,7 @@ namespace NorlaTia.Tests
 
             Assert.True(await new DBManager().ResetRecordsIfNeeded(connection));
 
-            Assert.Equal(0, await TestDatabase.WaitForCount(connection, "select count(*) from Card where CardType = 1 and IsAlreadySelected = 1", 0));
+            Assert.Equal(0, await connection.ExecuteScalarAsync<int>("select count(*) from Card where CardType = 1 and IsAlreadySelected = 1"));
             Assert.Equal(1, await connection.ExecuteScalarAsync<int>("select count(*) from Card where IsAlreadySelected = 1"));
         }
 

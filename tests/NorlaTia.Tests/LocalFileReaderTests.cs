@@ -44,8 +44,7 @@ namespace NorlaTia.Tests
             var connection = await TestDatabase.WithRules();
             await connection.CreateTableAsync<VideoInfo>();
 
-            LocalFileReader.SaveVideosDetailsInDB(connection);
-            await TestDatabase.WaitForCount(connection, "select count(*) from VideoInfo", 21);
+            await LocalFileReader.SaveVideosDetailsInDB(connection);
 
             var videos = await connection.Table<VideoInfo>().ToListAsync();
             Assert.Equal(LocalFileReader.ReadLocalFile("NorlaTia.ResourceFiles.VideoText_3.txt").Count - 1, videos.Count);

@@ -65,27 +65,25 @@ namespace NorlaTia.DAL
                 // progress.
                 if (moningGlowCards.Count == 0)
                 {
-                    // Not awaited: the update may still be running when true is returned, and its
-                    // failures are not observed here.
-                    ResetIsSelectedFlag(connection, 1);
+                    await ResetIsSelectedFlag(connection, 1);
                 }
                 if (yesNoCards.Count == 0)
                 {
-                    ResetIsSelectedFlag(connection, 3);
+                    await ResetIsSelectedFlag(connection, 3);
                 }
                 if (textInputCards.Count == 0)
                 {
-                    ResetIsSelectedFlag(connection, 4);
+                    await ResetIsSelectedFlag(connection, 4);
                 }
                 if (okCards.Count == 0)
                 {
                     // Numbers passed here are the stored cardType values; OK uses 2, not the order
                     // these checks run in.
-                    ResetIsSelectedFlag(connection, 2);
+                    await ResetIsSelectedFlag(connection, 2);
                 }
                 if (dayEndCards.Count == 0)
                 {
-                    ResetIsSelectedFlag(connection, 5);
+                    await ResetIsSelectedFlag(connection, 5);
                 }
                 return true;
             }
@@ -265,9 +263,8 @@ namespace NorlaTia.DAL
             var results = await connection.Table<GameQuestion>().Where(question => question.gcc_id == categoryID).ToListAsync();
             if (results != null && results.Count > 0)
             {
-                // The delete is issued as a scalar query, so the number returned need not be the
-                // count of deleted rows.
-                var numRows = await connection.ExecuteScalarAsync<int>("delete from GameQuestion Where gcc_id == " + categoryID);
+                // ExecuteAsync returns the number of rows the delete removed.
+                var numRows = await connection.ExecuteAsync("delete from GameQuestion Where gcc_id == " + categoryID);
                 return numRows;
             }
             else

@@ -25,9 +25,8 @@ namespace NorlaTia.Network
                         string data = Convert.ToString(result.data);
                         if (!string.IsNullOrEmpty(data))
                         {
-                            // The split is on two Environment.NewLine in a row. A file whose line
-                            // endings differ from the platform's yields a single entry.
-                            string[] arr = data.Split(new string[] { Environment.NewLine + Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                            // The split is on a blank line, with Windows or Unix line endings.
+                            string[] arr = data.Split(new string[] { "\r\n\r\n", "\n\n" }, StringSplitOptions.RemoveEmptyEntries);
                             List<string> list = new List<string>(arr);
                             // A fixed first entry is always put ahead of the downloaded phrases,
                             // so index 0 is never a downloaded phrase.

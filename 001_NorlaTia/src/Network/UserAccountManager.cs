@@ -1,3 +1,4 @@
+using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
@@ -20,15 +21,10 @@ namespace NorlaTia.Network
                 if (result.status)
                 {
                     object data = result.data;
-                    // When the request succeeds but carries no data, the listener is never called,
-                    // so a caller waiting on it gets no reply.
-                    if (data != null)
-                    {
-                        RegisterUserResponseModel resp = JsonConvert.DeserializeObject<RegisterUserResponseModel>(data.ToString());
-                        // On success the message and code come from the TaskResult, not from the
-                        // parsed response body.
-                        listener.UpdateUIAfterLogin(resp.user as User, result.message, result.code);
-                    }
+                    // The user, message and code are the service's, from the parsed response body.
+                    // An empty body parses to null and is answered as a failure with no user.
+                    RegisterUserResponseModel resp = JsonConvert.DeserializeObject<RegisterUserResponseModel>(Convert.ToString(data));
+                    listener.UpdateUIAfterLogin(resp?.user, resp?.message, resp?.code ?? result.code);
                 }
                 else
                 {
@@ -48,11 +44,8 @@ namespace NorlaTia.Network
                 if (result.status)
                 {
                     object data = result.data;
-                    if (data != null)
-                    {
-                        RegisterUserResponseModel resp = JsonConvert.DeserializeObject<RegisterUserResponseModel>(data.ToString());
-                        listener.UpdateUIAfterLogin(resp.user as User, result.message, result.code);
-                    }
+                    RegisterUserResponseModel resp = JsonConvert.DeserializeObject<RegisterUserResponseModel>(Convert.ToString(data));
+                    listener.UpdateUIAfterLogin(resp?.user, resp?.message, resp?.code ?? result.code);
                 }
                 else
                 {
