@@ -106,8 +106,11 @@ namespace NorlaTia.Droid
                // next start.
                connection.DropTableAsync<RulesInfo>().ContinueWith((arg) =>
                {
+                  // A failed step ends the chain with the old version still stored.
+                  if (arg.IsFaulted) return;
                   connection.CreateTableAsync<RulesInfo>().ContinueWith((arg2) =>
                   {
+                     if (arg2.IsFaulted) return;
                      LocalFileReader.SaveMainRulesInDB(connection);
                      userDataHandler.saveIntValue(AppConstants.DATA_FILE_VERSION_KEY, AppConstants.DATA_FILE_VERSION);
                   });
@@ -124,7 +127,7 @@ namespace NorlaTia.Droid
          }
          if (!File.Exists(dbPath))
          {
-            File.Create(dbPath);
+            File.Create(dbPath).Dispose();
             try
             {
                // Resetting the video version to 0 makes it differ from the version a download
@@ -133,6 +136,7 @@ namespace NorlaTia.Droid
                userDataHandler.saveIntValue(AppConstants.VIDEO_SERVER_FILE_VERSION_KEY, 0);
                connection.CreateTableAsync<RulesInfo>().ContinueWith((arg3) =>
                {
+                  if (arg3.IsFaulted) return;
                   // After table creation, we proceed to insert the rule values in DB
                   LocalFileReader.SaveMainRulesInDB(connection);
                   userDataHandler.saveIntValue(AppConstants.DATA_FILE_VERSION_KEY, AppConstants.DATA_FILE_VERSION);
@@ -340,7 +344,7 @@ namespace NorlaTia.Droid
                string dbPath = Path.Combine(docsFolder, AppConstants.APPDB);
                if (!File.Exists(dbPath))
                {
-                  File.Create(dbPath);
+                  File.Create(dbPath).Dispose();
                }
                try
                {
@@ -349,13 +353,20 @@ namespace NorlaTia.Droid
                   var connection = new SQLiteAsyncConnection(dbPath, true);
                   connection.DropTableAsync<VideoInfo>().ContinueWith((arg1) =>
                   {
+                     // A failed step ends the chain, and the version is stored only once the rows
+                     // are in, so the next start downloads and writes them again.
+                     if (arg1.IsFaulted) return;
                      connection.CreateTableAsync<VideoInfo>().ContinueWith((arg) =>
                      {
-                        userDataHandler.saveIntValue(AppConstants.VIDEO_SERVER_FILE_VERSION_KEY, videoDataFileVersion);
+                        if (arg.IsFaulted) return;
                         // No transaction of its own: on a new install the rules' InsertAll runs on
                         // the same pooled connection meanwhile, and two interleaved savepoint
                         // transactions there can leave a whole table uncommitted.
-                        connection.InsertAllAsync(list, false);
+                        connection.InsertAllAsync(list, false).ContinueWith((inserted) =>
+                        {
+                           if (!inserted.IsFaulted)
+                              userDataHandler.saveIntValue(AppConstants.VIDEO_SERVER_FILE_VERSION_KEY, videoDataFileVersion);
+                        });
                         connection.ExecuteScalarAsync<int>("select count(*) from VideoInfo").ContinueWith((t) =>
                         {
                            Console.Write(string.Format("Found '{0}' stock items.", t.Result));

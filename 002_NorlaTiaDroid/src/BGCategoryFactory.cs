@@ -35,8 +35,9 @@ namespace NorlaTia.Droid
 
             for (int i = 0; i < files1.Length; i++)
             {
-                Stream str = assets.Open("Thumbnails/Categories/" + files1[i]);
-                Drawable d = Drawable.CreateFromStream(str, null);
+                Drawable d;
+                using (Stream str = assets.Open("Thumbnails/Categories/" + files1[i]))
+                    d = Drawable.CreateFromStream(str, null);
 
                 BackgroundCategory catg = new BackgroundCategory();
                 catg.CName = files1[i];
@@ -73,8 +74,9 @@ namespace NorlaTia.Droid
             String[] files1 = assets.List("Thumbnails/" + categoryName);
             for (int i = 0; i < files1.Length; i++)
             {
-                Stream str = assets.Open("Thumbnails/" + categoryName + "/" + files1[i]);
-                Drawable d = Drawable.CreateFromStream(str, null);
+                Drawable d;
+                using (Stream str = assets.Open("Thumbnails/" + categoryName + "/" + files1[i]))
+                    d = Drawable.CreateFromStream(str, null);
 
                 AppBackground bg = new AppBackground();
                 bg.BGName = files1[i];
@@ -100,8 +102,9 @@ namespace NorlaTia.Droid
                 char first = catgrName.First();
 
                 catgrName = first.ToString().ToUpper() + String.Join("", catgrName.Skip(1));
-                Stream str = assets.Open("AppBackgrounds/" + catgrName + "/" + background.BGName);
-                Drawable d = Drawable.CreateFromStream(str, null);
+                Drawable d;
+                using (Stream str = assets.Open("AppBackgrounds/" + catgrName + "/" + background.BGName))
+                    d = Drawable.CreateFromStream(str, null);
                 Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
 
                 int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(context);
@@ -111,8 +114,10 @@ namespace NorlaTia.Droid
                 // the image.
                 Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHieght[0], widthHieght[1], true);
 
-                // Recycling the source at once frees its native memory before the next decode.
-                oldBitmap.Recycle();
+                // Recycling the source at once frees its native memory before the next decode,
+                // unless the scale gave back the source itself, as it does at the same size.
+                if (bitmap != oldBitmap)
+                    oldBitmap.Recycle();
                 oldBitmap = null;
 
                 d = null;
@@ -142,8 +147,9 @@ namespace NorlaTia.Droid
 
                 catgrName = first.ToString().ToUpper() + String.Join("", catgrName.Skip(1));
 
-                Stream str = assets.Open("AppBackgrounds/" + AppContext.selectedBgCategory.CName + "/" + AppContext.selectedBackground.BGName);
-                Drawable d = Drawable.CreateFromStream(str, null);
+                Drawable d;
+                using (Stream str = assets.Open("AppBackgrounds/" + AppContext.selectedBgCategory.CName + "/" + AppContext.selectedBackground.BGName))
+                    d = Drawable.CreateFromStream(str, null);
                 Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
 
                 int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(context);
@@ -151,7 +157,8 @@ namespace NorlaTia.Droid
 
                 Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHieght[0], widthHieght[1], true);
 
-                oldBitmap.Recycle();
+                if (bitmap != oldBitmap)
+                    oldBitmap.Recycle();
                 oldBitmap = null;
 
                 d = null;
@@ -182,12 +189,15 @@ namespace NorlaTia.Droid
                 catgrName = catgrName.ToLower();
                 char first = catgrName.First();
                 catgrName = first.ToString().ToUpper() + String.Join("", catgrName.Skip(1));
-                Stream str = assets.Open("Thumbnails/" + catgrName + "/" + background.BGName);
-                Drawable d = Drawable.CreateFromStream(str, null);
+                Drawable d;
+                using (Stream str = assets.Open("Thumbnails/" + catgrName + "/" + background.BGName))
+                    d = Drawable.CreateFromStream(str, null);
                 Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
 
                 // Fixed 150x150 thumbnail. Any error returns null rather than throwing.
                 bitmap = Bitmap.CreateScaledBitmap(oldBitmap, 150, 150, true);
+                if (bitmap != oldBitmap)
+                    oldBitmap.Recycle();
 
                 d = null;
 
@@ -271,17 +281,21 @@ namespace NorlaTia.Droid
             // First decode with inJustDecodeBounds=true to check dimensions
             var options = new BitmapFactory.Options();
             options.InJustDecodeBounds = true;
-            // The first pass only reads the size and moves the stream, so the second decode needs
-            // a stream that can be read again from the start.
-            BitmapFactory.DecodeStream(stream, null, options);
+            // The first pass reads the stream through, so the image is copied into memory once and
+            // each pass reads that copy from the start.
+            var image = new MemoryStream();
+            stream.CopyTo(image);
+            image.Position = 0;
+            BitmapFactory.DecodeStream(image, null, options);
 
             // Calculate inSampleSize
             options.InSampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);
 
             // Decode bitmap with inSampleSize set
             options.InJustDecodeBounds = false;
+            image.Position = 0;
 
-            return BitmapFactory.DecodeStream(stream, null, options);
+            return BitmapFactory.DecodeStream(image, null, options);
         }
     }
 

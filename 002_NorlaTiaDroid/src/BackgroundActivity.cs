@@ -236,6 +236,12 @@ namespace NorlaTia.Droid
 
         public override void OnBackPressed()
         {
+            // On the background list, back returns to the categories as the on-screen back does.
+            if (btnBack.Tag.Equals(TAG_BackgroundFragment))
+            {
+                btnBack.PerformClick();
+                return;
+            }
             this.Finish();
             base.OnBackPressed();
         }
@@ -391,12 +397,16 @@ namespace NorlaTia.Droid
 
             /// <summary>
             /// Uses the context from the last constructor call; instances built with the empty
-            /// constructor share that static field.
+            /// constructor share that static field, and with none stored use the context passed
+            /// here, which is not an activity and so needs a new task.
             /// </summary>
             public override void OnReceive(Context context, Intent intent)
             {
-                Intent myIntent = new Intent(mContext, typeof(NorlaTia.Droid.Activities.BreatherScreenActivity));
-                mContext.StartActivity(myIntent);
+                Context starter = mContext ?? context;
+                Intent myIntent = new Intent(starter, typeof(NorlaTia.Droid.Activities.BreatherScreenActivity));
+                if (mContext == null)
+                    myIntent.AddFlags(ActivityFlags.NewTask);
+                starter.StartActivity(myIntent);
             }
         }
 

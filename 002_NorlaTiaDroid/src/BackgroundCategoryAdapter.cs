@@ -110,14 +110,14 @@ namespace NorlaTia.Droid
             String[] catgg = catg.CName.Split('.');
 
             holder.txtCategory.Text = catgg[0];
+            // A reused row may carry the Personal tile's outline; it is set again below if it belongs.
+            view.SetBackgroundResource(0);
 
             if (catg.CName.Contains("Personal"))
             {
                 if (PersonalCatgBitmap != null)
                 {
                     holder.imageView.SetImageBitmap(PersonalCatgBitmap);
-                   // The outline is set only here and never cleared, so a recycled row can keep
-                   // it.
                    if(selectedCategory != null && selectedCategory.CName.Contains("Personal"))
                     {
                         view.SetBackgroundResource(Resource.Drawable.outline);

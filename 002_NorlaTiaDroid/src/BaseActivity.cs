@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -236,8 +237,8 @@ namespace NorlaTia.Droid
         }
 
         /// <summary>
-        /// Returns day, month and year as strings, taken from the "/"-separated date part of the
-        /// parsed value's default format; empty or unparsable input falls back to today.
+        /// Returns day, month and year as strings, taken from the parsed value written as
+        /// day/month/year; empty or unparsable input falls back to today.
         /// </summary>
         public string[] GetDateParams(string date)
         {
@@ -246,10 +247,10 @@ namespace NorlaTia.Droid
             {
                 if (!string.IsNullOrEmpty(date))
                 {
-                    var convertedDate = Convert.ToDateTime(date).ToString();
+                    var convertedDate = Convert.ToDateTime(date).ToString("d/M/yyyy", CultureInfo.InvariantCulture);
                     var simpleDate = convertedDate.Split(' ')[0];
-                    // The order of the parts follows the current culture's short date format, so
-                    // day and month can swap between locales.
+                    // Written in a fixed day/month/year form, so the parts keep their order and
+                    // separator whatever the device's culture.
                     var dates = simpleDate.Split('/');
                     dateArray[0] = dates[0];
                     dateArray[1] = dates[1];
@@ -273,8 +274,8 @@ namespace NorlaTia.Droid
         }
 
         /// <summary>
-        /// If the system would show a rationale for none of the permissions, they are requested;
-        /// otherwise the caller is told they are granted without asking.
+        /// The permissions are always requested, and the answer comes to onPermissionsResponse
+        /// through OnRequestPermissionsResult.
         /// </summary>
         public void RequestPermissions(string[] permissions, int reqeustCode)
         {
@@ -296,7 +297,8 @@ namespace NorlaTia.Droid
             }
             else
             {
-                onPermissionsResponse(reqeustCode, true);
+                // Denied before: the system asks again, so the caller learns the real answer.
+                ActivityCompat.RequestPermissions(this, permissions, reqeustCode);
             }
         }
 
@@ -315,9 +317,9 @@ namespace NorlaTia.Droid
                     count = count + 1;
             }
 
-            // Reports granted only when every requested permission was granted; an empty result
-            // counts as granted only if none were asked for.
-            if (count == permissions.Length)
+            // Reports granted only when every requested permission was granted; an empty result,
+            // as from an interrupted request, is not granted.
+            if (permissions.Length > 0 && count == permissions.Length)
             {
                 onPermissionsResponse(requestCode, true);
             }

@@ -57,11 +57,16 @@ namespace NorlaTia.Droid
 			BitmapFactory.Options options = new BitmapFactory.Options();
 			options.InJustDecodeBounds = true;
 			Rect r = new Rect(-1, -1, -1, -1);
-			BitmapFactory.DecodeStream(str, r, options);
+			// The bounds pass reads the stream through, so both passes read one copy in memory.
+			var image = new MemoryStream();
+			str.CopyTo(image);
+			image.Position = 0;
+			BitmapFactory.DecodeStream(image, r, options);
 
 			options.InSampleSize = CalculateImageSize(options, reqWidth, reqHeight);
 			options.InJustDecodeBounds = false;
-			return BitmapFactory.DecodeResourceStream(context.Resources, null, str, r, options);
+			image.Position = 0;
+			return BitmapFactory.DecodeResourceStream(context.Resources, null, image, r, options);
 		}
 		public static int CalculateImageSize(BitmapFactory.Options options, int reqWidth, int reqHeight)
 		{

@@ -279,16 +279,14 @@ namespace NorlaTia.Droid
             {
                 if (prop != null && prop.PropertyType == typeof(string))
                 {
-                    // A null string property would throw on ToString, so only non-null strings are
-                    // safe here.
-                    AddViewForProperty(innerView, prop.Name, prop.GetValue(rule).ToString());
+                    // Convert.ToString lists a null string property as an empty value.
+                    AddViewForProperty(innerView, prop.Name, Convert.ToString(prop.GetValue(rule)));
                 }
             }
 
             if (rule.RandomMorningGlow != null)
             {
-                // A null Answer is replaced before listing so ToString does not throw on it; the
-                // other card string properties get no such guard.
+                // A null Answer is listed as a blank; other null card strings list as empty.
                 if (rule.RandomMorningGlow.Answer == null)
                     rule.RandomMorningGlow.Answer = " ";
 
@@ -298,7 +296,7 @@ namespace NorlaTia.Droid
                 {
                     if (prop != null && prop.PropertyType == typeof(string))
                     {
-                        AddViewForProperty(innerView, "Morning Card " + prop.Name, prop.GetValue(rule.RandomMorningGlow).ToString());
+                        AddViewForProperty(innerView, "Morning Card " + prop.Name, Convert.ToString(prop.GetValue(rule.RandomMorningGlow)));
                     }
                 }
             }
@@ -314,7 +312,7 @@ namespace NorlaTia.Droid
                 {
                     if (prop != null && prop.PropertyType == typeof(string))
                     {
-                        AddViewForProperty(innerView, "OK Card " + prop.Name, prop.GetValue(rule.RandomOK).ToString());
+                        AddViewForProperty(innerView, "OK Card " + prop.Name, Convert.ToString(prop.GetValue(rule.RandomOK)));
                     }
                 }
             }
@@ -329,7 +327,7 @@ namespace NorlaTia.Droid
                 {
                     if (prop != null && prop.PropertyType == typeof(string))
                     {
-                        AddViewForProperty(innerView, "End Day Card " + prop.Name, prop.GetValue(rule.RandomDayEnd).ToString());
+                        AddViewForProperty(innerView, "End Day Card " + prop.Name, Convert.ToString(prop.GetValue(rule.RandomDayEnd)));
                     }
                 }
             }
@@ -345,7 +343,7 @@ namespace NorlaTia.Droid
                 {
                     if (prop != null && prop.PropertyType == typeof(string))
                     {
-                        AddViewForProperty(innerView, "Yes No Card " + prop.Name, prop.GetValue(rule.RandomYesNo).ToString());
+                        AddViewForProperty(innerView, "Yes No Card " + prop.Name, Convert.ToString(prop.GetValue(rule.RandomYesNo)));
                     }
                 }
             }
@@ -360,7 +358,7 @@ namespace NorlaTia.Droid
                 {
                     if (prop != null && prop.PropertyType == typeof(string))
                     {
-                        AddViewForProperty(innerView, "Text Card " + prop.Name, prop.GetValue(rule.RandomTextResponse).ToString());
+                        AddViewForProperty(innerView, "Text Card " + prop.Name, Convert.ToString(prop.GetValue(rule.RandomTextResponse)));
                     }
                 }
             }

@@ -599,6 +599,7 @@ namespace NorlaTia.Droid
                 {
                     am_pm = "PM";
                 }
+                timeParams[2] = am_pm;
             }
             return timeParams;
         }
@@ -798,11 +799,15 @@ namespace NorlaTia.Droid
                     // Must be set before ShowDialog, because OnCreateDialog reads it to pick the
                     // start or end value.
                     selectedTimeView = tvStartTime;
+                    // Android keeps a shown dialog per id; removing it makes OnCreateDialog build the
+                    // picker again from this field's time.
+                    RemoveDialog(TIME_DIALOG_ID);
                     ShowDialog(TIME_DIALOG_ID);
                     HideKeyboard(edtFName);
                     break;
                 case Resource.Id.lytEndTime:
                     selectedTimeView = tvEndTime;
+                    RemoveDialog(TIME_DIALOG_ID);
                     ShowDialog(TIME_DIALOG_ID);
                     HideKeyboard(edtFName);
                     break;
@@ -842,7 +847,8 @@ namespace NorlaTia.Droid
         {
             /// <summary>
             /// Static, so a value stored by the one-argument constructor is shared by every
-            /// instance, including ones built with the empty constructor.
+            /// instance, including ones built with the empty constructor; with none stored, the
+            /// context passed to OnReceive is used.
             /// </summary>
             static Context mContext;
             public BreatherBraodcastReceiver() { }
@@ -852,9 +858,13 @@ namespace NorlaTia.Droid
             }
             public override void OnReceive(Context context, Intent intent)
             {
-                // Starts the activity from the stored context, not from the context passed to
-                // OnReceive.
-                mContext.StartActivity(new Intent(mContext, typeof(NorlaTia.Droid.Activities.BreatherScreenActivity)));
+                // Starts the activity from the stored context, else from the context passed to
+                // OnReceive, which is not an activity and so needs a new task.
+                Context starter = mContext ?? context;
+                Intent breatherIntent = new Intent(starter, typeof(NorlaTia.Droid.Activities.BreatherScreenActivity));
+                if (mContext == null)
+                    breatherIntent.AddFlags(ActivityFlags.NewTask);
+                starter.StartActivity(breatherIntent);
             }
         }
     }

@@ -189,7 +189,7 @@ namespace NorlaTia.Droid
                     var docsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                     var libFolder = Path.Combine(docsPath, AppConstants.APPDB); //Will be create only at first time
                     if (!File.Exists(libFolder)) {
-                        File.Create(libFolder);
+                        File.Create(libFolder).Dispose();
                     }
                     try {
                         var connection = new SQLite.SQLiteAsyncConnection(libFolder);

@@ -8,6 +8,10 @@ namespace NorlaTia.Droid
         /// Channel id for notifications; changing it makes the platform treat it as a new channel.
         /// </summary>
         public static string NotificationChannelId = "DailyCards";
+        /// <summary>
+        /// Channel id for the cards that sound nothing, since a channel keeps the sound it was made with.
+        /// </summary>
+        public static string SilentNotificationChannelId = "DailyCardsSilent";
 
         /// <summary>
         /// These strings are the preference keys; renaming one orphans the values already saved

@@ -8,7 +8,7 @@ namespace NorlaTia.Droid
     /// <summary>
     /// Sets and cancels the card alarms and the daily reset alarm. The scheduling is
     /// DeviceRebootReceiver's; cancelling builds the same PendingIntents (target, action, request
-    /// code 0) so the alarm manager matches them.
+    /// code: the card's index in the list, 0 for the reset) so the alarm manager matches them.
     /// </summary>
     public class LocalNotificationManager
     {
@@ -41,7 +41,7 @@ namespace NorlaTia.Droid
             {
                 Intent intent = new Intent(context, typeof(AlarmReceiver));
                 intent.SetAction(timewiseCard.card.Screen1Text);
-                Cancel(intent);
+                Cancel(intent, list.IndexOf(timewiseCard));
             }
         }
 
@@ -52,9 +52,9 @@ namespace NorlaTia.Droid
             Cancel(intent);
         }
 
-        void Cancel(Intent intent)
+        void Cancel(Intent intent, int requestCode = 0)
         {
-            PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, requestCode, intent, PendingIntentFlags.UpdateCurrent);
             AlarmManager alarmManager = (AlarmManager)context.GetSystemService(Context.AlarmService);
             alarmManager.Cancel(pendingIntent);
         }

@@ -295,21 +295,20 @@ namespace NorlaTia.Droid
 
         /// <summary>
         /// Resets all tabs to the disabled icon and 0.66 alpha, then highlights the selected one.
-        /// Any button that is not matched gets the My Day icon.
         /// </summary>
         private void SetupBottombarState(Button selectedBtn)
         {
             btnProfile.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.profile_disable, 0, 0);
             btnHelp.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.help_disable, 0, 0);
             btnMyDay.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.myCards_disable, 0, 0);
-            // btnVideo gets its disabled icon here but no alpha reset, and btnDemo gets an alpha
-            // reset but no icon.
+            // btnDemo has no icon of its own; only its alpha marks it.
             btnVideo.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.video_disable, 0, 0);
             btnMyBiz.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.myBiz_disable, 0, 0);
 
             btnProfile.Alpha = 0.66F;
             btnMyDay.Alpha = 0.66F;
             btnDemo.Alpha = 0.66F;
+            btnVideo.Alpha = 0.66F;
             btnHelp.Alpha = 0.66F;
             btnMyBiz.Alpha = 0.66F;
 
@@ -330,7 +329,7 @@ namespace NorlaTia.Droid
             {
                 btnMyBiz.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.myBiz_enable, 0, 0);
             }
-            else
+            else if (selectedBtn.Id == Resource.Id.btnMyDay)
             {
                 btnMyDay.SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.myCards_enable, 0, 0);
             }
@@ -528,7 +527,7 @@ namespace NorlaTia.Droid
                 }
                 else
                 {
-                    string nowTime = DateTime.Now.ToString("h:mm tt");
+                    string nowTime = DateTime.Now.ToString("h:mm tt", CultureInfo.InvariantCulture);
                     // The filtered list is recomputed for the current time. More cards now due
                     // than shown means a card's time has passed, so the fragment reloads.
                     List<TimewiseCardModel> cards = TimewiseCardsFactory.FilterCardsWithTimeLimit(((MyDayCardsListFragment)frag).cardsList, nowTime, AppContext.GetUserStartDayTime());
@@ -716,6 +715,7 @@ namespace NorlaTia.Droid
                 var mediaPlayer = MediaPlayer.Create(context, Resource.Raw.notify);
                 mediaPlayer.Completion += (sender, args) =>
                 {
+                    mediaPlayer.Release();
                     PlayNotificationAnimation(context, cardStr);
                 };
                 mediaPlayer.Start();
@@ -750,11 +750,9 @@ namespace NorlaTia.Droid
             if (!AppContext.BreatherSettings.IsStarted) { return; }
 
             breatherCountdownTimer = new System.Timers.Timer();
-            // Integer arithmetic: 60 / TimePerHour is whole-number division, so 4 per hour gives
-            // 15 * 60 * 1000 = 900000 ms, but 7 per hour gives 8 minutes, not about 8.57. A
-            // TimePerHour of 0 throws DivideByZeroException, and values above 60 make the interval
-            // 0.
-            breatherCountdownTimer.Interval = 60 / AppContext.BreatherSettings.TimePerHour * 60 * 1000; // after x milliseconds it will raise Elapsed event
+            // An hour in milliseconds shared out: 4 per hour gives 900000 ms, 7 per hour about
+            // 514285 ms. A TimePerHour of 0 throws DivideByZeroException.
+            breatherCountdownTimer.Interval = 60 * 60 * 1000 / AppContext.BreatherSettings.TimePerHour; // after x milliseconds it will raise Elapsed event
             breatherCountdownTimer.Elapsed += OnTimedEvent;
             breatherCountdownTimer.Enabled = true;
             // With AutoReset true the timer keeps firing every interval until
@@ -800,7 +798,8 @@ namespace NorlaTia.Droid
         {
             /// <summary>
             /// Static field: the most recent instance built with a context replaces it for every
-            /// instance, including ones the system builds with the empty constructor.
+            /// instance, including ones the system builds with the empty constructor; with none
+            /// stored, there is no timer to start or stop.
             /// </summary>
             static Context mContext;
 
@@ -821,9 +820,9 @@ namespace NorlaTia.Droid
             {
                 bool isStarted = intent.GetBooleanExtra("IsStarted", false);
                 if (isStarted)
-                    (mContext as MainActivity).StartBreatherCountdown();
+                    (mContext as MainActivity)?.StartBreatherCountdown();
                 else
-                (mContext as MainActivity).StopBreatherCountdown();
+                (mContext as MainActivity)?.StopBreatherCountdown();
             }
         }
         #endregion

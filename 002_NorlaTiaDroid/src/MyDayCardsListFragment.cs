@@ -130,7 +130,7 @@ namespace NorlaTia.Droid
             TodayCardRule = rule;
             string startTime = AppContext.GetUserStartDayTime();
             cardsList = TimewiseCardsFactory.GetAllCardsList(rule, startTime);
-            filteredCardsList = AppContext.isFullDayView ? cardsList : TimewiseCardsFactory.FilterCardsWithTimeLimit(cardsList, DateTime.Now.ToString("h:mm tt"), startTime);
+            filteredCardsList = AppContext.isFullDayView ? cardsList : TimewiseCardsFactory.FilterCardsWithTimeLimit(cardsList, DateTime.Now.ToString("h:mm tt", System.Globalization.CultureInfo.InvariantCulture), startTime);
 
             // The card of a notification is opened at the top of the list.
             var openedCard = notifiedCard == null ? null : cardsList.FirstOrDefault(model => model.cardType == notifiedCard.cardType);

@@ -26,7 +26,7 @@ namespace NorlaTia.Droid
             if (AppContext.todayCardRule != null && AppContext.isNotification)
             {
                 List<TimewiseCardModel> cardsList = TimewiseCardsFactory.GetAllCardsList(AppContext.todayCardRule, AppContext.GetUserStartDayTime());
-                pendingCards = TimewiseCardsFactory.FilterCardsAfterTime(cardsList, DateTime.Now.ToString("h:mm tt"));
+                pendingCards = TimewiseCardsFactory.FilterCardsAfterTime(cardsList, DateTime.Now.ToString("h:mm tt", System.Globalization.CultureInfo.InvariantCulture));
             }
 
             LinearLayout lytAlarms = FindViewById<LinearLayout>(Resource.Id.lytAlarms);

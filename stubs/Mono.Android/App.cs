@@ -152,6 +152,11 @@ namespace Android.App
             OnCreateDialog(id)?.Show();
         }
 
+        /// <summary>ShowDialog keeps no dialog per id here, so there is none to remove.</summary>
+        public void RemoveDialog(int id)
+        {
+        }
+
         public void SetContentView(int layoutResID)
         {
             content.RemoveAllViews();

@@ -175,6 +175,11 @@ namespace Android.Media
         {
             Host.Post(() => Completion?.Invoke(this, EventArgs.Empty));
         }
+
+        /// <summary>No player resources are held here.</summary>
+        public void Release()
+        {
+        }
     }
 
     public enum AudioContentType

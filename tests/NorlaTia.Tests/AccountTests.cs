@@ -131,6 +131,20 @@ namespace NorlaTia.Tests
             device.Do("tap lytDOB");
             Assert.Contains("1990-03-04", device.Screen());
             device.Do("button negative");
+            // Day, month and year in that order, whatever the culture's date order and separator.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                foreach (string name in new[] { "en-US", "de-DE" })
+                {
+                    System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(name);
+                    Assert.Equal(new[] { "4", "3", "1990" }, ((BaseActivity)device.TopActivity).GetDateParams(Shown(device, "txtSignUpDOB")));
+                }
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
             device.Do("tap btnSignUp");
 
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
@@ -283,8 +297,12 @@ namespace NorlaTia.Tests
             var other = TestService.NewUser();
             var user = TestService.NewUser();
             var device = LogIn(user);
-            NorlaTia.Droid.AppContext.user.Gender = NorlaTia.Droid.AppContext.user.DOB = "";
+            NorlaTia.Droid.AppContext.user.Gender = NorlaTia.Droid.AppContext.user.DOB = NorlaTia.Droid.AppContext.user.StartTime = "";
             device.Do("tap btnEditSettings");
+            // With no start time saved, its picker opens at the current time.
+            device.Do("tap lytStartTime");
+            Assert.Contains("TimePicker ", device.Screen());
+            device.Do("button negative");
             device.Do("type tvFname");
             device.Do("type tvLname");
             device.Do("tap btnSave");

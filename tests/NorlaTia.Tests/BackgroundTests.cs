@@ -153,6 +153,33 @@ namespace NorlaTia.Tests
         }
 
         [Fact]
+        public void ImageStreamsAreDecodedInBothPassesAndSavedFromWhereTheyStand()
+        {
+            Device.Device.Boot(AppStartTests.NewDataFolder());
+            var context = Application.Context;
+            byte[] photo;
+            using (var asset = context.Assets.Open("Thumbnails/Categories/Beach.jpg"))
+            {
+                Assert.NotNull(BGCategoryFactory.DecodeSampledBitmapFromResource(asset, 50, 50));
+            }
+            using (var asset = context.Assets.Open("Thumbnails/Categories/Beach.jpg"))
+            {
+                Assert.NotNull(BitmapHelper.DecodeBitmapFromStream(context, asset, 50, 50));
+            }
+            using (var asset = context.Assets.Open("Thumbnails/Categories/Beach.jpg"))
+            using (var copy = new MemoryStream())
+            {
+                asset.CopyTo(copy);
+                photo = copy.ToArray();
+            }
+
+            // A stream whose first bytes were already read.
+            new NorlaTia.Droid.Utils.BGImageHelper().SavePicture("photo.jpg", new MemoryStream(photo) { Position = 2 });
+            string saved = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Orders", "temp", "photo.jpg");
+            Assert.Equal(photo.Skip(2), File.ReadAllBytes(saved));
+        }
+
+        [Fact]
         public void SponsorLogoIsDownloadedStoredAndShownInFootersAndOnTheQuestion()
         {
             string folder = AppStartTests.NewDataFolder();

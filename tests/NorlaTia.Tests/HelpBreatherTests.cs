@@ -101,6 +101,14 @@ namespace NorlaTia.Tests
             Assert.True(device.WaitFor(() => device.TopActivity is BreatherScreenActivity));
             Assert.Equal(settings.SelectedPhrase, ((TextView)device.Find("tvBreatherPhrase")).Text);
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
+
+            // The settings and background screens' receivers, made by the system, open it too.
+            foreach (var receiver in new[] { typeof(EditSettings.BreatherBraodcastReceiver), typeof(BackgroundActivity.BreatherBraodcastReceiver) })
+            {
+                Application.Context.SendBroadcast(new Intent(Application.Context, receiver));
+                Assert.True(device.WaitFor(() => device.TopActivity is BreatherScreenActivity));
+                Assert.True(device.WaitFor(() => device.TopActivity is MainActivity));
+            }
             Assert.Empty(device.Errors);
         }
 

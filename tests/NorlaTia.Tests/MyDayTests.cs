@@ -200,15 +200,25 @@ namespace NorlaTia.Tests
             OnUi(device, () => AppContext.isFullDayView = true);
             device.Do("tap btnMyDay");
             device.Do("tap btnYes");
+            device.Do("tap btnVideo");
             device.Do("tap btnDemo");
+            // Demo lights only itself: My Day keeps its disabled icon and Videos is dimmed again.
+            var main = (MainActivity)device.TopActivity;
+            Assert.Equal(Resource.Drawable.myCards_disable, main.FindViewById<Android.Widget.Button>(Resource.Id.btnMyDay).TopDrawable);
+            Assert.Equal(0.66F, main.FindViewById<Android.Widget.Button>(Resource.Id.btnVideo).Alpha);
 
-            // Today is in the saved old-days list, with its answer.
+            // Today is in the saved old-days list, with its answer; a field saved empty lists as empty.
+            var rules = Saved<List<RulesInfo>>(LocalConstants.RulesListKey);
+            rules.Single(r => r.Date == AppContext.todayCardRule.Date).Color = null;
+            new UserDataHandler().saveStringValue(LocalConstants.RulesListKey, JsonConvert.SerializeObject(rules));
             device.Do("tap tvSelectDate");
             device.Do("date " + DateTime.Today.ToString("yyyy-MM-dd", Inv));
             device.Do("button positive");
             string screen = device.Screen();
             Assert.Contains("value_text TextView \"" + AppContext.todayCardRule.Date + "\"", screen);
             Assert.Contains("key_text TextView \"Yes No Card Answer:\"", screen);
+            var shown = screen.Split('\n').Select(l => l.Trim()).ToList();
+            Assert.Equal("value_text TextView \"\"", shown[shown.IndexOf("key_text TextView \"Color:\"") + 1]);
 
             // Another day comes from the database.
             device.Do("tap btn_filter");
@@ -229,6 +239,11 @@ namespace NorlaTia.Tests
             device.Do("date 2025-01-01");
             device.Do("button positive");
             Assert.True(device.WaitFor(() => device.Toasts.Contains("No record found for this date.")));
+
+            // The Demo's date selector goes with it to the other tabs.
+            Assert.DoesNotContain("tvSelectDate", device.Do("tap btnVideo"));
+            device.Do("tap btnDemo");
+            Assert.DoesNotContain("tvSelectDate", device.Do("tap btnMyBiz"));
             Assert.Empty(device.Errors);
         }
 

@@ -105,20 +105,25 @@ namespace NorlaTia.Tests
         {
             var device = SignedIn();
             device.Do("tap btnEditSettings");
-            // After the day's end a card is silent; within the user's day it sounds.
+            // After the day's end a card is silent, on a silent channel; within the user's day it sounds.
             var last = CardAlarms(device).Last();
             Assert.True(last.At > Start.AddHours(3));
             device.Do("fire " + last.N);
-            Assert.Null(Assert.Single(device.Notifications).Sound);
+            var silent = Assert.Single(device.Notifications);
+            Assert.Null(silent.Sound);
+            Assert.Null(Android.App.NotificationManager.Channels[silent.ChannelId].Sound);
             var first = CardAlarms(device).First();
             device.Do("fire " + first.N);
 
-            var notification = Assert.Single(device.Notifications);
+            // Each card keeps its own notification.
+            Assert.Equal(2, device.Notifications.Count);
+            var notification = device.Notifications[1];
             Assert.Equal(first.Card.card.Screen1Text.Replace("<p>", ""), notification.Text);
             Assert.Equal("DailyCards", notification.ChannelId);
             Assert.NotNull(notification.Sound);
+            Assert.NotNull(Android.App.NotificationManager.Channels["DailyCards"].Sound);
 
-            device.Do("open-notification 0");
+            device.Do("open-notification 1");
             Assert.IsType<SplashActivity>(device.TopActivity);
             Assert.True(device.WaitFor(() => device.TopActivity is MainActivity && TopCardText(device) == first.Card.card.Screen1Text));
             Assert.Empty(device.Errors);

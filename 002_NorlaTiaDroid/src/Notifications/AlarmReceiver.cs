@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.Media;
 using Android.OS;
+using Android.Text;
 using Android.Support.V4.App;
 using Android.Util;
 using Newtonsoft.Json;
@@ -20,8 +21,8 @@ namespace NorlaTia.Droid.Notifications
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            // A missing "notificationId" extra falls back to 0; the id is passed along but the
-            // notification is always posted with id 0.
+            // A missing "notificationId" extra falls back to 0; each card's notification is posted
+            // under its own id.
             int notificationId = intent.GetIntExtra("notificationId", 0);
             string timewiseCard = intent.GetStringExtra("timewiseCard");
             NotifyApplication(context, timewiseCard, notificationId);
@@ -100,20 +101,21 @@ namespace NorlaTia.Droid.Notifications
                 resultIntent.PutExtra("card", timewiseCardStr);
 
                 //Create a content intent that will raise an Activity
-                PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(context, notificationId, resultIntent, PendingIntentFlags.UpdateCurrent);
 
                 //Create a notification manager and with notifications
                 NotificationManagerCompat notificationManager = NotificationManagerCompat.From(context);
                 //Set notification params
                 NotificationCompat.BigTextStyle bigTextStlye = new NotificationCompat.BigTextStyle();
-                // Only the "<p>" opening tag is removed; other markup is left in the text.
-                string NotificationText = timewiseCard.card.Screen1Text.Replace("<p>", "");
+                // The card's markup is rendered to its plain text.
+                string NotificationText = Html.FromHtml(timewiseCard.card.Screen1Text).ToString();
                 bigTextStlye.BigText(NotificationText);
-                // The channel must exist before the builder posts to
-                // LocalConstants.NotificationChannelId on API 26+.
+                // The channel must exist before the builder posts to it on API 26+; a card with no
+                // sound goes to the silent channel.
                 CreateNotificationChannel(context, timewiseCard);
+                string channelId = IsNotificationSoundEnabled(timewiseCard) ? LocalConstants.NotificationChannelId : LocalConstants.SilentNotificationChannelId;
                 //Build the notification
-                NotificationCompat.Builder notificationBuilder = new NotificationCompat.Builder(context, LocalConstants.NotificationChannelId)
+                NotificationCompat.Builder notificationBuilder = new NotificationCompat.Builder(context, channelId)
                     .SetContentIntent(pendingIntent)
                     .SetSmallIcon(Resource.Drawable.norlatia)
                     .SetContentTitle("NorlaTia")
@@ -126,7 +128,7 @@ namespace NorlaTia.Droid.Notifications
                 notificationBuilder = GetBuilderWithSound(notificationBuilder, timewiseCard);
                 var notification = notificationBuilder.Build();
                 //Raise notification
-                notificationManager.Notify(0, notification);
+                notificationManager.Notify(notificationId, notification);
             }
         }
         /// <summary>
@@ -174,8 +176,8 @@ namespace NorlaTia.Droid.Notifications
 
         }
         /// <summary>
-        /// Only acts on API 26+; the channel is rebuilt on every notification, with sound depending
-        /// on this card.
+        /// Only acts on API 26+; the card's channel, with sound or silent, is made on every
+        /// notification, and the platform keeps the first one made under each id.
         /// </summary>
         public void CreateNotificationChannel(Context context,TimewiseCardModel timewiseCard)
         {
@@ -193,13 +195,18 @@ namespace NorlaTia.Droid.Notifications
 
 
                 // Once a channel exists, recreating it with the same id keeps the user's existing
-                // sound and importance settings.
-                NotificationChannel channel = new NotificationChannel(LocalConstants.NotificationChannelId, name, importance);
+                // sound and importance settings, so the silent cards have a channel of their own.
+                bool isSoundEnabled = IsNotificationSoundEnabled(timewiseCard);
+                NotificationChannel channel = new NotificationChannel(isSoundEnabled ? LocalConstants.NotificationChannelId : LocalConstants.SilentNotificationChannelId, name, importance);
                 Android.Net.Uri soundUri = Android.Net.Uri.Parse("android.resource://" + Android.App.Application.Context.PackageName + "/" + Resource.Raw.notification);
-                if (IsNotificationSoundEnabled(timewiseCard))
+                if (isSoundEnabled)
                 {
                     channel.SetSound(soundUri, audioAttributes);
 
+                }
+                else
+                {
+                    channel.SetSound(null, null);
                 }
                 channel.Description = description;
 

@@ -115,19 +115,20 @@ namespace NorlaTia.Droid.Notifications
                 for (int i = 0; i < cardsList.Count; i++)
                 {
                     // Formatting now as "h:mm tt" and parsing it back drops seconds, so a card in
-                    // the current minute is not scheduled.
-                    var localTimeStr = DateTime.Now.ToString("h:mm tt");
+                    // the current minute is not scheduled. The invariant AM/PM keeps the afternoon
+                    // where the device's culture has no designators.
+                    var localTimeStr = DateTime.Now.ToString("h:mm tt", System.Globalization.CultureInfo.InvariantCulture);
                     TimewiseCardModel timewiseCard = cardsList[i];
                     if (timewiseCard.dateTime >= DateTime.Parse(userStartTime) &&  timewiseCard.dateTime > DateTime.Parse(localTimeStr)) {
                         Intent myIntent = new Intent(context, typeof(AlarmReceiver));
                         myIntent.PutExtra("notificationId", i);
                         string timewiseCardStr = JsonConvert.SerializeObject(timewiseCard);
                         myIntent.PutExtra("timewiseCard", timewiseCardStr);
-                        // A distinct action per card keeps the PendingIntents apart, since they
-                        // all share request code 0; cards with the same text replace each other.
+                        // The card's text as action and its index as request code keep the
+                        // PendingIntents apart, also for cards with the same text.
                         myIntent.SetAction(timewiseCard.card.Screen1Text);
 
-                        PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, 0, myIntent, PendingIntentFlags.UpdateCurrent);
+                        PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, i, myIntent, PendingIntentFlags.UpdateCurrent);
                         AlarmManager alarmManager = (AlarmManager)context.GetSystemService(Context.AlarmService);
                         if ((timewiseCard.dateTime).IsDaylightSavingTime())
                         {

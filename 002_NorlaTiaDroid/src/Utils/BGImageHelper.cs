@@ -67,13 +67,10 @@ namespace NorlaTia.Droid.Utils
             Directory.CreateDirectory(docsPath);
 
             var sdcardPath = Path.Combine(docsPath, name);
-            var bytes = new byte[data.Length];
             using (var fs = new FileStream(sdcardPath, FileMode.Create)) {
-                // The stream is disposed here even though the caller passed it in. The write uses
-                // a single Read call and its length.
-                using (data) data.Read(bytes, 0, (int)data.Length);
-                int length = bytes.Length;
-                fs.Write(bytes, 0, length);
+                // The stream is disposed here even though the caller passed it in. All of it, from
+                // where it stands, is copied.
+                using (data) data.CopyTo(fs);
             }
 
         }

@@ -211,8 +211,12 @@ namespace NorlaTia.Droid.Fragments.GameFragments
                     //Update the question with some new values
 					AppContext.gameDBManager.MarkQuestionAsAnswred(dataBase, question).ContinueWith(task =>
                     {
-						// task.Result rethrows any failure of the update here, on the continuation
-						// thread, outside the surrounding try.
+						// A failed update is told as the catch below tells it.
+						if (task.IsFaulted)
+						{
+							Activity.RunOnUiThread(() => Toast.MakeText(Activity, "Record not updated.", ToastLength.Long).Show());
+							return;
+						}
 						var records = task.Result;
                         if (records > 0)
 						   Activity.RunOnUiThread(() => Toast.MakeText(Activity, "Record updated.", ToastLength.Long).Show());
