@@ -72,7 +72,7 @@ namespace NorlaTia
 		/// <summary>
 		/// Header name and scheme for requests that send AuthorizationToken.
 		/// </summary>
-		public static string AuthorixationKey = "Authorization";
+		public static string AuthorizationKey = "Authorization";
 
 		public static string BearerKey = "Bearer";
 

@@ -18,7 +18,7 @@ namespace NorlaTia
         /// </summary>
         public static string SyncableCardsListKey = "SuncableCardsList";
 
-		public static string Deviec_Phone = "Smartphone";
+		public static string Device_Phone = "Smartphone";
 
 		public static string Tablet = "Tablet/iPad";
 
@@ -74,15 +74,15 @@ namespace NorlaTia
 
 		public static string BreatherPhraseListKey = "BreatherPhraseList";
 
-		public static string BreatherSettingstKey = "BreatherSettings";
+		public static string BreatherSettingsKey = "BreatherSettings";
 
-		public static string Randome_Thougts = "Random Thoughts";
+		public static string Random_Thoughts = "Random Thoughts";
 
 		// Game Data keys...
 		public static string GAME_CATEGORY_LIST_KEY = "GameCategoriesList";
 
 		public static string GameQuestionResponseListKey = "GameResponseList";
 
-		public static string UserGameStatsKet = "GameStats";
+		public static string UserGameStatsKey = "GameStats";
     }
 }

@@ -15,7 +15,7 @@ namespace NorlaTia
         /// Three bands by total length: up to 48 characters gives 26, 49 to 90 gives 17, longer
         /// gives 13. A 50-character text gets 17.
         /// </summary>
-        public static int GetCardTextSiez(string text)
+        public static int GetCardTextSize(string text)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -45,7 +45,7 @@ namespace NorlaTia
         /// Sizes by total length only; both word-length branches give the same value, so 60
         /// characters or fewer gives 40, under 80 gives 36, else 30.
         /// </summary>
-        public static int GetTextSiez(string text)
+        public static int GetTextSize(string text)
         {
             if (string.IsNullOrEmpty(text))
             {
@@ -53,7 +53,7 @@ namespace NorlaTia
             }
             int length = 17;
 
-            int longestLength = GetLergestWordLenght(text);
+            int longestLength = GetLargestWordLength(text);
 
             int charlen = text.Length;
             if (charlen <= 60)
@@ -92,7 +92,7 @@ namespace NorlaTia
         }
 
         /// <summary>
-        /// Like GetTextSiez, but a text of 60 characters or fewer with a word of 12 or more
+        /// Like GetTextSize, but a text of 60 characters or fewer with a word of 12 or more
         /// characters drops to 36, and long texts step down to 32 then 28.
         /// </summary>
         public static int GetTextSize_iOS(string text)
@@ -103,7 +103,7 @@ namespace NorlaTia
             }
             int length = 17;
 
-            int longestLength = GetLergestWordLenght(text);
+            int longestLength = GetLargestWordLength(text);
 
             int charlen = text.Length;
             if (charlen <= 60)
@@ -152,7 +152,7 @@ namespace NorlaTia
             }
             int length = 17;
 
-            int longestLength = GetLergestWordLenght(text);
+            int longestLength = GetLargestWordLength(text);
 
             int charlen = text.Length;
             if (charlen <= 60)
@@ -193,7 +193,7 @@ namespace NorlaTia
         /// Returns 0 for null or empty input; words are split on spaces only, so punctuation counts
         /// toward a word's length.
         /// </summary>
-        public static int GetLergestWordLenght(string s)
+        public static int GetLargestWordLength(string s)
         {
             string[] words = GetWordsList(s);
             int length = 0;

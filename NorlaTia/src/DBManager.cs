@@ -470,15 +470,15 @@ namespace NorlaTia
         /// Returns videos whose CategoryCode matches exactly, in table order. A null or empty code
         /// returns null.
         /// </summary>
-        public async Task<List<VideoInfo>> GetSelectedCategoryVideos(SQLiteAsyncConnection connection, string cetegoryCode)
+        public async Task<List<VideoInfo>> GetSelectedCategoryVideos(SQLiteAsyncConnection connection, string categoryCode)
         {
             try
             {
-                if (string.IsNullOrEmpty(cetegoryCode)) 
+                if (string.IsNullOrEmpty(categoryCode)) 
                 {
                     return null;
                 }
-                var subVideosList = await connection.Table<VideoInfo>().Where(vod => vod.CategoryCode.Equals(cetegoryCode)).ToListAsync();
+                var subVideosList = await connection.Table<VideoInfo>().Where(vod => vod.CategoryCode.Equals(categoryCode)).ToListAsync();
 
                 return subVideosList;
             }
@@ -490,15 +490,15 @@ namespace NorlaTia
         /// <summary>
         /// Same query and result as GetSelectedCategoryVideos.
         /// </summary>
-        public async Task<List<VideoInfo>> GetSelectedCategoryVideosList(SQLiteAsyncConnection connection, string cetegoryCode)
+        public async Task<List<VideoInfo>> GetSelectedCategoryVideosList(SQLiteAsyncConnection connection, string categoryCode)
         {
             try
             {
-                if (string.IsNullOrEmpty(cetegoryCode))
+                if (string.IsNullOrEmpty(categoryCode))
                 {
                     return null;
                 }
-                var subVideosList = await connection.Table<VideoInfo>().Where(vod => vod.CategoryCode.Equals(cetegoryCode)).ToListAsync();
+                var subVideosList = await connection.Table<VideoInfo>().Where(vod => vod.CategoryCode.Equals(categoryCode)).ToListAsync();
 
                 return subVideosList;
             }

@@ -17,7 +17,7 @@ namespace NorlaTia
             ConnectionManager connManager = new ConnectionManager();
 
             SyncReqeustPayloadModel payloadModel = new SyncReqeustPayloadModel(userId, rulesList, platform);
-            connManager.SendHttpReqeust(AppConfig.SyncRecordsURL, payloadModel, System.Net.Http.HttpMethod.Post).ContinueWith(task =>
+            connManager.SendHttpRequest(AppConfig.SyncRecordsURL, payloadModel, System.Net.Http.HttpMethod.Post).ContinueWith(task =>
             {
                 // task.Result throws AggregateException here if the request faulted.
                 Network.TaskResult result = task.Result;

@@ -5,6 +5,6 @@ namespace NorlaTia
         /// <summary>
         /// status tells the screen whether the reset succeeded, and message gives the text to show.
         /// </summary>
-        void UpdateUIAfterPasswordRest(bool status, string message);
+        void UpdateUIAfterPasswordReset(bool status, string message);
     }
 }

@@ -74,15 +74,15 @@ namespace NorlaTia
             randomText.dateTime = time;
             cardsList.Add(randomText);
 
-            TimewiseCardModel askYousrself = new TimewiseCardModel();
-            askYousrself.cardType = TimewiseCardType.AskYourself;
-            askYousrself.card = new Card();
-            askYousrself.card.Screen1Text = rule.AskYourselfScreen1;
-            askYousrself.card.Screen2Text = rule.AskYourselfScreen2;
-            askYousrself.card.CardType = EnumCardType.TextDisplay;
+            TimewiseCardModel askYourself = new TimewiseCardModel();
+            askYourself.cardType = TimewiseCardType.AskYourself;
+            askYourself.card = new Card();
+            askYourself.card.Screen1Text = rule.AskYourselfScreen1;
+            askYourself.card.Screen2Text = rule.AskYourselfScreen2;
+            askYourself.card.CardType = EnumCardType.TextDisplay;
             time = time.AddHours(1);
-            askYousrself.dateTime = time;
-            cardsList.Add(askYousrself);
+            askYourself.dateTime = time;
+            cardsList.Add(askYourself);
 
             TimewiseCardModel warmup = new TimewiseCardModel();
             warmup.cardType = TimewiseCardType.Warmup;

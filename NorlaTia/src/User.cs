@@ -49,14 +49,14 @@ namespace NorlaTia
 
         public string ScreenEffect
         {
-            get { return DefaultSCreenEffect; }
-            set { DefaultSCreenEffect = value; }
+            get { return DefaultScreenEffect; }
+            set { DefaultScreenEffect = value; }
         }
 
         /// <summary>
         /// New users get "Fade Transformer" as their screen effect.
         /// </summary>
-        private string DefaultSCreenEffect = "Fade Transformer";
+        private string DefaultScreenEffect = "Fade Transformer";
 
         [JsonProperty(PropertyName = "password")]
         public string Password { get; set; }

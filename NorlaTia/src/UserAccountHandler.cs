@@ -13,7 +13,7 @@ namespace NorlaTia
 
             // The continuation runs off the caller's thread; task.Result rethrows if the request
             // task faulted, and the listener is never called.
-            dataManager.SendHttpReqeust(AppConfig.LoginUrl, model, HttpMethod.Post).ContinueWith(task =>
+            dataManager.SendHttpRequest(AppConfig.LoginUrl, model, HttpMethod.Post).ContinueWith(task =>
             {
                 Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
@@ -73,7 +73,7 @@ namespace NorlaTia
 
             ConnectionManager dataManager = new ConnectionManager();
 
-            dataManager.SendHttpReqeust(AppConfig.RegisterUrl, model, HttpMethod.Post).ContinueWith(task =>
+            dataManager.SendHttpRequest(AppConfig.RegisterUrl, model, HttpMethod.Post).ContinueWith(task =>
             {
                 Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
@@ -117,7 +117,7 @@ namespace NorlaTia
             ConnectionManager dataManager = new ConnectionManager();
 
             var passwordModel = new ResetPasswordPayloadModel(email);
-            dataManager.SendHttpReqeust(AppConfig.ResetPasswordUrl, passwordModel, HttpMethod.Post).ContinueWith(task =>
+            dataManager.SendHttpRequest(AppConfig.ResetPasswordUrl, passwordModel, HttpMethod.Post).ContinueWith(task =>
             {
                 Network.TaskResult result = task.Result;
                 var isSuccess = result.status;
@@ -129,18 +129,18 @@ namespace NorlaTia
                         var payModel = JsonConvert.DeserializeObject<ResetPasswordResponseModel>(Convert.ToString(result.data), User.UserSerializerSettings);
                         // Success is the service's own status flag, not the HTTP outcome, so a
                         // delivered response can still report false.
-                        listener.UpdateUIAfterPasswordRest(payModel != null && payModel.status, payModel?.message);
+                        listener.UpdateUIAfterPasswordReset(payModel != null && payModel.status, payModel?.message);
                     }
                     else
                     {
-                        listener.UpdateUIAfterPasswordRest(false, result.message);
+                        listener.UpdateUIAfterPasswordReset(false, result.message);
                     }
                 }
                 else
                 {
                     // A failed request passes a null message here, whereas login, register and
                     // profile update pass result.message.
-                    listener.UpdateUIAfterPasswordRest(false, null);
+                    listener.UpdateUIAfterPasswordReset(false, null);
                 }
             });
         }
@@ -152,7 +152,7 @@ namespace NorlaTia
 
             ConnectionManager dataManager = new ConnectionManager();
 
-            dataManager.SendHttpReqeust(AppConfig.UpdateProfile, user, HttpMethod.Post).ContinueWith(task =>
+            dataManager.SendHttpRequest(AppConfig.UpdateProfile, user, HttpMethod.Post).ContinueWith(task =>
             {
                 Network.TaskResult result = task.Result;
                 var isSuccess = result.status;

@@ -209,7 +209,7 @@ namespace NorlaTia.Droid
                todayCardRule = null;
             }
          }
-         string breatherSettingsstring = userDataHandler.getStringValue(AppConstants.BreatherSettingstKey);
+         string breatherSettingsstring = userDataHandler.getStringValue(AppConstants.BreatherSettingsKey);
          if (!string.IsNullOrEmpty(breatherSettingsstring)) {
             BreatherSettings = JsonConvert.DeserializeObject<BreatherSettingsInfo>(breatherSettingsstring);
          }
@@ -219,7 +219,7 @@ namespace NorlaTia.Droid
             BreatherSettings = new BreatherSettingsInfo(4,10, "", false);
          }
          //User GameStats
-         string userGameStats = userDataHandler.getStringValue(AppConstants.UserGameStatsKet);
+         string userGameStats = userDataHandler.getStringValue(AppConstants.UserGameStatsKey);
          if (!string.IsNullOrEmpty(userGameStats)) {
             UserGameStats = JsonConvert.DeserializeObject<GameStats>(userGameStats);
          }

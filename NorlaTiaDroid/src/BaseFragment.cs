@@ -35,7 +35,7 @@ namespace NorlaTia.Droid
         public void SetCardTextWithProperties(TextView textView, string text)
         {
             textView.SetText(Html.FromHtml(text ?? string.Empty), TextView.BufferType.Spannable);
-            textView.SetTextSize(ComplexUnitType.Sp, CardsUIHelper.GetCardTextSiez(text));
+            textView.SetTextSize(ComplexUnitType.Sp, CardsUIHelper.GetCardTextSize(text));
             textView.Typeface = AppContext.tfSegoeui;
         }
 

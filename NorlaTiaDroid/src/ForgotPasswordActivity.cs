@@ -56,7 +56,7 @@ namespace NorlaTia.Droid
             UserAccountHandler.ResetPassword(email, this);
         }
 
-        public void UpdateUIAfterPasswordRest(bool status, string message)
+        public void UpdateUIAfterPasswordReset(bool status, string message)
         {
             RunOnUiThread(() =>
             {

@@ -268,13 +268,13 @@ namespace NorlaTia.Droid
             }
         }
 
-        #region UpdateResulAfterGameResponseUpload implementations
+        #region UpdateResultAfterGameResponseUpload implementations
 
         /// <summary>
         /// The queue is cleared only on HTTP 200 with stats returned. On any other result it stays
         /// stored for the next upload.
         /// </summary>
-        public void UpdateResulAfterGameResponseUpload(GameStats gameStats, HttpStatusCode statusCode, string message) {
+        public void UpdateResultAfterGameResponseUpload(GameStats gameStats, HttpStatusCode statusCode, string message) {
             if ((int)statusCode == 200 && gameStats != null) {
                 // Save Game remaining question response
 
@@ -283,7 +283,7 @@ namespace NorlaTia.Droid
                 var jsonBdy = JsonConvert.SerializeObject(gameStats);
                 // Stats are saved in storage and in memory, so later screens read the values the
                 // server returned.
-                AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKet, jsonBdy);
+                AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKey, jsonBdy);
 
                 AppContext.UserGameStats = gameStats;
 

@@ -323,7 +323,7 @@ namespace NorlaTia.Droid
             progressDialog = ProgressDialog.Show(this, GetString(Resource.String.msg_please_wait), GetString(Resource.String.processing_request), false);
             progressDialog.SetProgressStyle(ProgressDialogStyle.Spinner);
 
-            var deviceType = AppConstants.Deviec_Phone;
+            var deviceType = AppConstants.Device_Phone;
 
             if (GetString(Resource.String.device_type).Equals("Tablet"))
             {
@@ -402,7 +402,7 @@ namespace NorlaTia.Droid
 
             user.MailchimpSubscriptionId = member.Id;
 
-            var deviceType = AppConstants.Deviec_Phone;
+            var deviceType = AppConstants.Device_Phone;
 
             if (GetString(Resource.String.device_type).Equals("Tablet"))
             {

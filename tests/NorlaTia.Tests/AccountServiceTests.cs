@@ -12,7 +12,7 @@ namespace NorlaTia.Tests
     public class AccountServiceTests
     {
         static Reply Register(User user) =>
-            Reply.To(r => UserAccountHandler.RegisterUser(new RegisterUserRequestPayloadModel(user, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Deviec_Phone), r));
+            Reply.To(r => UserAccountHandler.RegisterUser(new RegisterUserRequestPayloadModel(user, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Device_Phone), r));
 
         static Reply Login(string email, string password) =>
             Reply.To(r => UserAccountHandler.LoginUser(new LoginRequestPayloadModel(email, password), r));

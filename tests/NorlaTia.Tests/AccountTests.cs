@@ -199,7 +199,7 @@ namespace NorlaTia.Tests
             device.Do("online");
             Assert.Equal(S(Resource.String.no_internet), device.Toasts.Last());
 
-            var payload = new RegisterUserRequestPayloadModel(new User { Email = taken.Email, Password = "secret" }, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Deviec_Phone);
+            var payload = new RegisterUserRequestPayloadModel(new User { Email = taken.Email, Password = "secret" }, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Device_Phone);
             string refusal = Reply.To(r => UserAccountHandler.RegisterUser(payload, r)).Message;
             Assert.False(string.IsNullOrEmpty(refusal));
             device.Do("tap btnSignUp");

@@ -125,7 +125,7 @@ namespace NorlaTia.Tests
             Assert.Equal(new[] { "Daily", "Training" }, await manager.GetDistinctVideoCategoryNames(connection));
             Assert.Equal(3, (await manager.GetSelectedCategoryVideos(connection, "Daily")).Count);
             Assert.Null(await manager.GetSelectedCategoryVideosList(connection, null));
-            var types = await new GameDBManager().GetSelectedCategoryDistincrVideos(connection, "Daily");
+            var types = await new GameDBManager().GetSelectedCategoryDistinctVideos(connection, "Daily");
             Assert.Equal(new[] { "Glow", "Gratitude" }, types.Select(v => v.TypeCode));
         }
 

@@ -25,7 +25,7 @@ namespace NorlaTia.Tests
 
             question.isAnswered = true;
             question.user_answer = "t";
-            Assert.Equal(1, await manager.MarkQuestionAsAnswred(connection, question));
+            Assert.Equal(1, await manager.MarkQuestionAsAnswered(connection, question));
             Assert.Equal("t", (await connection.GetAsync<GameQuestion>(2)).user_answer);
 
             Assert.Null(await manager.GetRandomQuestionOfSelectedCategory(connection, 7));

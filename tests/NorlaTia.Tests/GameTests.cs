@@ -48,7 +48,7 @@ namespace NorlaTia.Tests
         {
             Do("tap btnMyBiz");
             // GetLeaderboardScore replaces AppContext.UserGameStats; tests change the stats only after it.
-            Assert.True(device.WaitFor(() => Text("myButton#2") == "Team Leadership" && Saved(AppConstants.UserGameStatsKet) != ""));
+            Assert.True(device.WaitFor(() => Text("myButton#2") == "Team Leadership" && Saved(AppConstants.UserGameStatsKey) != ""));
         }
 
         /// <summary>Opens a category, plays and waits for an unanswered question.</summary>
@@ -137,7 +137,7 @@ namespace NorlaTia.Tests
             Assert.Equal("A: " + question.GetQuestionCorrectAnswerText(), Text("tv_user_choice"));
             Assert.False(Shown("tv_user_ans"));
             Assert.True(device.WaitFor(() => Saved(AppConstants.GameQuestionResponseListKey) == ""));
-            var stats = JsonConvert.DeserializeObject<GameStats>(Saved(AppConstants.UserGameStatsKet));
+            var stats = JsonConvert.DeserializeObject<GameStats>(Saved(AppConstants.UserGameStatsKey));
             Assert.Equal((300, 1, 1, "Test User"), (stats.total_score, stats.total_answers_questions, stats.total_correct_answers_questions, stats.name));
             Assert.Empty(device.Errors);
         }
@@ -194,7 +194,7 @@ namespace NorlaTia.Tests
             Do("tap btn_next_question");
             Answer(Question(), true);
             Assert.True(device.WaitFor(() => Saved(AppConstants.GameQuestionResponseListKey) == ""));
-            Assert.Equal(2, JsonConvert.DeserializeObject<GameStats>(Saved(AppConstants.UserGameStatsKet)).total_answers_questions);
+            Assert.Equal(2, JsonConvert.DeserializeObject<GameStats>(Saved(AppConstants.UserGameStatsKey)).total_answers_questions);
         }
 
         [Fact]

@@ -61,7 +61,7 @@ namespace NorlaTia.Tests
             var phrases = Reply.To(BreatherPhrasesDownloaderService.DownloadPhraseList).As<string[]>();
 
             Assert.True(device.WaitFor(() => phrases.SequenceEqual(SavedPhrases())));
-            Assert.Equal(AppConstants.Randome_Thougts, SavedPhrases()[0]);
+            Assert.Equal(AppConstants.Random_Thoughts, SavedPhrases()[0]);
             Assert.DoesNotContain(phrases, p => p.Contains(System.Environment.NewLine + System.Environment.NewLine));
         }
 
@@ -70,7 +70,7 @@ namespace NorlaTia.Tests
         {
             var device = VideoTests.BootSignedIn();
             Assert.True(device.WaitFor(() => SavedPhrases() != null));
-            var saved = new[] { AppConstants.Randome_Thougts, "Kept" };
+            var saved = new[] { AppConstants.Random_Thoughts, "Kept" };
             new UserDataHandler().saveStringValue(AppConstants.BreatherPhraseListKey, JsonConvert.SerializeObject(saved));
 
             string url = AppConfig.MeditationFileUrl;
@@ -91,7 +91,7 @@ namespace NorlaTia.Tests
         public void StartedBreatherOpensTheBreatherScreenWhichClosesAfterTheSession()
         {
             var settings = new BreatherSettingsInfo(4, 2, "Breathe in, breathe out", true);
-            var device = VideoTests.BootSignedIn(prefs => prefs.saveStringValue(AppConstants.BreatherSettingstKey, JsonConvert.SerializeObject(settings)));
+            var device = VideoTests.BootSignedIn(prefs => prefs.saveStringValue(AppConstants.BreatherSettingsKey, JsonConvert.SerializeObject(settings)));
             var timer = Timer(device);
 
             // 60 / 4 = every 15 minutes.
@@ -120,7 +120,7 @@ namespace NorlaTia.Tests
             Assert.Null(Timer(device));
 
             AppContext.BreatherSettings = new BreatherSettingsInfo(6, 2, "", true) { IsDisabled = true };
-            new UserDataHandler().saveStringValue(AppConstants.BreatherSettingstKey, JsonConvert.SerializeObject(AppContext.BreatherSettings));
+            new UserDataHandler().saveStringValue(AppConstants.BreatherSettingsKey, JsonConvert.SerializeObject(AppContext.BreatherSettings));
             Broadcast(device, true);
             var timer = Timer(device);
             Assert.Equal(10 * 60 * 1000, timer.Interval);

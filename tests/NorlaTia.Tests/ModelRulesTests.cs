@@ -14,18 +14,18 @@ namespace NorlaTia.Tests
         [Fact]
         public void CardTextSizesFollowLengthAndLongestWord()
         {
-            Assert.Equal(26, CardsUIHelper.GetCardTextSiez(new string('a', 48)));
-            Assert.Equal(17, CardsUIHelper.GetCardTextSiez(new string('a', 49)));
-            Assert.Equal(13, CardsUIHelper.GetCardTextSiez(new string('a', 91)));
-            Assert.Equal(17, CardsUIHelper.GetCardTextSiez(null));
-            Assert.Equal(40, CardsUIHelper.GetTextSiez("Extraordinarily good"));
+            Assert.Equal(26, CardsUIHelper.GetCardTextSize(new string('a', 48)));
+            Assert.Equal(17, CardsUIHelper.GetCardTextSize(new string('a', 49)));
+            Assert.Equal(13, CardsUIHelper.GetCardTextSize(new string('a', 91)));
+            Assert.Equal(17, CardsUIHelper.GetCardTextSize(null));
+            Assert.Equal(40, CardsUIHelper.GetTextSize("Extraordinarily good"));
             Assert.Equal(36, CardsUIHelper.GetTextSize_iOS("Extraordinarily good"));
             Assert.Equal(28, CardsUIHelper.GetTextSize_iOS(new string('a', 100)));
             Assert.Equal(22, CardsUIHelper.GetTextSize_iOS_SmallestDevice(new string('a', 100)));
             Assert.Equal("three", CardsUIHelper.GetLongestWord("one  three seven"));
             Assert.Equal(3, CardsUIHelper.GetNoOfWords(" a  b c "));
             Assert.Null(CardsUIHelper.GetWordsList(""));
-            Assert.Equal(0, CardsUIHelper.GetLergestWordLenght(null));
+            Assert.Equal(0, CardsUIHelper.GetLargestWordLength(null));
         }
 
         [Fact]
@@ -68,8 +68,8 @@ namespace NorlaTia.Tests
 
             Assert.Contains(GameUtils.GetRandomGame(games), games);
             Assert.Null(GameUtils.GetRandomGame(new List<GameCategory>()));
-            Assert.StartsWith("There are 15 total questions in 2 Games and you have completed 5 questions", GameUtils.GetAnseredQuestionsCountDesc(answered));
-            Assert.Equal("", GameUtils.GetAnseredQuestionsCountDesc(null));
+            Assert.StartsWith("There are 15 total questions in 2 Games and you have completed 5 questions", GameUtils.GetAnsweredQuestionsCountDesc(answered));
+            Assert.Equal("", GameUtils.GetAnsweredQuestionsCountDesc(null));
             Assert.InRange(GeneralUtils.GetRandomNo(1, 3), 1, 2);
         }
 

@@ -46,7 +46,7 @@ namespace NorlaTia.Tests
         public static User NewUser(string password = "secret")
         {
             var user = new User { FirstName = "Test", LastName = "User", Email = Guid.NewGuid().ToString("N") + "@test.example", Password = password };
-            var model = new RegisterUserRequestPayloadModel(user, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Deviec_Phone);
+            var model = new RegisterUserRequestPayloadModel(user, AppConstants.OS_Android, AppConstants.App_Source_Code, AppConstants.Device_Phone);
             return Reply.To(r => UserAccountHandler.RegisterUser(model, r)).As<User>();
         }
     }
@@ -87,14 +87,14 @@ namespace NorlaTia.Tests
         }
 
         public void UpdateUIAfterLogin(User user, string message, int code) => Set(user, message, code);
-        public void UpdateUIAfterPasswordRest(bool status, string message) => Set(null, message, status: status);
+        public void UpdateUIAfterPasswordReset(bool status, string message) => Set(null, message, status: status);
         public void UpdateAfterSyncData(bool status, string message) => Set(null, message, status: status);
         public void UpdateResultAfterDownloadData(List<VideoInfo> list, string message, int versionNo) => Set(list, message, versionNo);
         public void UpdateResultOnPhrasesDownload(string[] array, string message) => Set(array, message);
         public void UpdateResultOnImageDownload(byte[] data) => Set(data, null);
         public void UpdateResultOnGameCategoriesDownload(List<GameCategory> list, HttpStatusCode statusCode, string message) => Set(list, message, statusCode: statusCode);
         public void UpdateResultOnGameQuestionDownload(List<GameQuestion> list, HttpStatusCode statusCode, string message) => Set(list, message, statusCode: statusCode);
-        public void UpdateResulAfterGameResponseUpload(GameStats gameResult, HttpStatusCode statusCode, string message) => Set(gameResult, message, statusCode: statusCode);
+        public void UpdateResultAfterGameResponseUpload(GameStats gameResult, HttpStatusCode statusCode, string message) => Set(gameResult, message, statusCode: statusCode);
         public void UpdateResultOnLeadersboardDownload(List<GameStats> list, HttpStatusCode statusCode, string message) => Set(list, message, statusCode: statusCode);
         public void UpdateResultOnGameCategoriesDownload(List<AnsweredCategory> list, HttpStatusCode statusCode, string message) => Set(list, message, statusCode: statusCode);
         public void UpdateResultAfterPostingQuickStrat(PostFunctionResponseModel obj, HttpStatusCode statusCode, string message) => Set(obj, message, statusCode: statusCode);

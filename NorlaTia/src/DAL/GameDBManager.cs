@@ -51,7 +51,7 @@ namespace NorlaTia.DAL
 
             else
             {
-                var moningGlowCards = cards.Where(card => card.IsAlreadySelected == false && card.CardType == EnumCardType.MorningGlow).ToList();
+                var morningGlowCards = cards.Where(card => card.IsAlreadySelected == false && card.CardType == EnumCardType.MorningGlow).ToList();
 
                 var yesNoCards = cards.Where(card => card.IsAlreadySelected == false && card.CardType == EnumCardType.YesNo).ToList();
 
@@ -63,7 +63,7 @@ namespace NorlaTia.DAL
 
                 // A type whose unshown list is empty is reset alone, so other types keep their
                 // progress.
-                if (moningGlowCards.Count == 0)
+                if (morningGlowCards.Count == 0)
                 {
                     await ResetIsSelectedFlag(connection, 1);
                 }
@@ -157,11 +157,11 @@ namespace NorlaTia.DAL
         /// <summary>
         /// Null rather than an empty list when no category is given.
         /// </summary>
-        public async Task<List<VideoInfo>> GetSelectedCategoryVideos(SQLiteAsyncConnection connection, string cetegoryCode)
+        public async Task<List<VideoInfo>> GetSelectedCategoryVideos(SQLiteAsyncConnection connection, string categoryCode)
         {
-            if (!string.IsNullOrEmpty(cetegoryCode))
+            if (!string.IsNullOrEmpty(categoryCode))
             {
-                var videos = await connection.Table<VideoInfo>().Where(video => video.CategoryCode.Equals(cetegoryCode)).ToListAsync();
+                var videos = await connection.Table<VideoInfo>().Where(video => video.CategoryCode.Equals(categoryCode)).ToListAsync();
                 return videos;
             }
             else
@@ -173,11 +173,11 @@ namespace NorlaTia.DAL
         /// <summary>
         /// One video per TypeCode within the category, whichever comes first in each group.
         /// </summary>
-        public async Task<List<VideoInfo>> GetSelectedCategoryDistincrVideos(SQLiteAsyncConnection connection, string cetegoryCode)
+        public async Task<List<VideoInfo>> GetSelectedCategoryDistinctVideos(SQLiteAsyncConnection connection, string categoryCode)
         {
-            if (!string.IsNullOrEmpty(cetegoryCode))
+            if (!string.IsNullOrEmpty(categoryCode))
             {
-                var videos = await connection.Table<VideoInfo>().Where(video => video.CategoryCode.Equals(cetegoryCode)).ToListAsync();
+                var videos = await connection.Table<VideoInfo>().Where(video => video.CategoryCode.Equals(categoryCode)).ToListAsync();
                 
                 var results = (from v in videos
                                group v by new
@@ -273,7 +273,7 @@ namespace NorlaTia.DAL
             }
         }
 
-        public async Task<int> MarkQuestionAsAnswred(SQLiteAsyncConnection connection, GameQuestion question)
+        public async Task<int> MarkQuestionAsAnswered(SQLiteAsyncConnection connection, GameQuestion question)
         {
             // Writes the whole object back by primary key, so the caller sets isAnswered before
             // calling.

@@ -8,6 +8,6 @@ namespace NorlaTia.Delegates
         /// <summary>
         /// Also used by GetLeaderboardScore. gameResult is null on failure.
         /// </summary>
-        void UpdateResulAfterGameResponseUpload(GameStats gameResult, HttpStatusCode statusCode, string message);
+        void UpdateResultAfterGameResponseUpload(GameStats gameResult, HttpStatusCode statusCode, string message);
     }
 }

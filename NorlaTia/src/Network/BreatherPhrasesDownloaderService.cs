@@ -14,7 +14,7 @@ namespace NorlaTia.Network
         public static void DownloadPhraseList(IBreatherPhrasesDownloaderService listener)
         {
             ConnectionManager manager = new ConnectionManager();
-            manager.SendHttpReqeustForTxt(AppConfig.MeditationFileUrl, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequestForTxt(AppConfig.MeditationFileUrl, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -30,7 +30,7 @@ namespace NorlaTia.Network
                             List<string> list = new List<string>(arr);
                             // A fixed first entry is always put ahead of the downloaded phrases,
                             // so index 0 is never a downloaded phrase.
-                            list.Insert(0, AppConstants.Randome_Thougts);
+                            list.Insert(0, AppConstants.Random_Thoughts);
                             arr = list.ToArray();
                             // The status message is always "Success" here and ignores
                             // result.message.

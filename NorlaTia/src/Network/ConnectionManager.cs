@@ -41,7 +41,7 @@ namespace NorlaTia.Network
             return client;
         }
 
-        private HttpRequestMessage GetHttpReqeust(string url, HttpMethod method)
+        private HttpRequestMessage GetHttpRequest(string url, HttpMethod method)
         {
             _ = new HttpClientHandler();
             // RelativeOrAbsolute lets the same string serve as the request URI and as the client
@@ -60,7 +60,7 @@ namespace NorlaTia.Network
             return request;
         }
 
-        public async Task<TaskResult> SendHttpReqeust(string url, object data, HttpMethod method)
+        public async Task<TaskResult> SendHttpRequest(string url, object data, HttpMethod method)
         {
             try
             {
@@ -68,10 +68,10 @@ namespace NorlaTia.Network
                 // instance throws on the duplicate key and comes back through the catch as a
                 // failed result.
                 if (!string.IsNullOrEmpty(AppConfig.AuthorizationToken))
-                    AddHeader(AppConfig.AuthorixationKey, "Bearer " + AppConfig.AuthorizationToken);
+                    AddHeader(AppConfig.AuthorizationKey, "Bearer " + AppConfig.AuthorizationToken);
 
                 HttpClient client = GetHttpClient(url);
-                HttpRequestMessage request = GetHttpReqeust(url, method);
+                HttpRequestMessage request = GetHttpRequest(url, method);
                 if (data != null)
                 {
                     StringContent body = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, ApplicationMediaTypeJson);
@@ -100,7 +100,7 @@ namespace NorlaTia.Network
             }
         }
 
-        public async Task<TaskResult> SendHttpReqeustForTxt(string url, object data, HttpMethod method)
+        public async Task<TaskResult> SendHttpRequestForTxt(string url, object data, HttpMethod method)
         {
             try
             {
@@ -109,7 +109,7 @@ namespace NorlaTia.Network
                 // This variant asks for a plain-text response and sends no body, even when data is
                 // given.
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("text/plain"));
-                HttpRequestMessage request = GetHttpReqeust(url, method);
+                HttpRequestMessage request = GetHttpRequest(url, method);
          
                 HttpResponseMessage response = await client.SendAsync(request);
                 response.EnsureSuccessStatusCode();
@@ -123,7 +123,7 @@ namespace NorlaTia.Network
             }
         }
 
-        public async Task<TaskResult> SendHttpReqeustWithCookies(string url, object data, HttpMethod method, string cookie, bool IsJsonBody)
+        public async Task<TaskResult> SendHttpRequestWithCookies(string url, object data, HttpMethod method, string cookie, bool IsJsonBody)
         {
             try
             {
@@ -170,7 +170,7 @@ namespace NorlaTia.Network
                 }
 
                 HttpResponseMessage response = await client.SendAsync(request);
-                // Unlike SendHttpReqeust, a non-success status is not thrown; the body and status
+                // Unlike SendHttpRequest, a non-success status is not thrown; the body and status
                 // code are returned as they came.
                 string result = await response.Content.ReadAsStringAsync();
 
@@ -188,7 +188,7 @@ namespace NorlaTia.Network
         /// ClubIdCookie and UserName are taken as parameters, but only the auth cookie is added to
         /// the container.
         /// </summary>
-        public async Task<TaskResult> SendHttpReqeustWithCookies(string url, object data, HttpMethod method, string AuthCookie, string ClubIdCookie, string UserName, bool IsJsonBody)
+        public async Task<TaskResult> SendHttpRequestWithCookies(string url, object data, HttpMethod method, string AuthCookie, string ClubIdCookie, string UserName, bool IsJsonBody)
         {
             try
             {

@@ -15,7 +15,7 @@ namespace NorlaTia.Network
         public static void DownloadGameCategoryList(IGameCategoriesDownloaderService listener)
         {
             ConnectionManager manager = new ConnectionManager();
-            manager.SendHttpReqeust(AppConfig.GameCategoryListURL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequest(AppConfig.GameCategoryListURL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -54,7 +54,7 @@ namespace NorlaTia.Network
             // The gameID is appended straight after the base URL. For id 7 this gives "...URL" +
             // "7/questions", so the base must end with a slash.
             string URL = (AppConfig.GameCategoryQuestionsListURL + gameID.ToString() + "/questions");
-            manager.SendHttpReqeust(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequest(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -98,7 +98,7 @@ namespace NorlaTia.Network
             model.current_level = userCurrentLevel;
             model.answers = answers;
 
-            manager.SendHttpReqeust(AppConfig.SaveGameQuestionsResponse, model, System.Net.Http.HttpMethod.Post).ContinueWith(task =>
+            manager.SendHttpRequest(AppConfig.SaveGameQuestionsResponse, model, System.Net.Http.HttpMethod.Post).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -112,21 +112,21 @@ namespace NorlaTia.Network
                         if (response.code == 200 && response.status)
                         {
                             GameStats gameResult = response.leaderboard;
-                            listener.UpdateResulAfterGameResponseUpload(gameResult, result.statusCode, response.message);
+                            listener.UpdateResultAfterGameResponseUpload(gameResult, result.statusCode, response.message);
                         }
                         else
                         {
-                            listener.UpdateResulAfterGameResponseUpload(null, result.statusCode, response.message);
+                            listener.UpdateResultAfterGameResponseUpload(null, result.statusCode, response.message);
                         }
                     }
                     else
                     {
-                        listener.UpdateResulAfterGameResponseUpload(null, result.statusCode, result.message);
+                        listener.UpdateResultAfterGameResponseUpload(null, result.statusCode, result.message);
                     }
                 }
                 else
                 {
-                    listener.UpdateResulAfterGameResponseUpload(null, result.statusCode, result.message);
+                    listener.UpdateResultAfterGameResponseUpload(null, result.statusCode, result.message);
                 }
             });
         }
@@ -137,7 +137,7 @@ namespace NorlaTia.Network
             // The limit and page go in the query string. With limit 20 and page 2 this gives
             // "?_limit=20&_page=2".
             string URL = AppConfig.LeadersboardURL + "?_limit=" + limit.ToString() + "&_page=" + pageNo.ToString();
-            manager.SendHttpReqeust(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequest(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -172,7 +172,7 @@ namespace NorlaTia.Network
         {
             ConnectionManager manager = new ConnectionManager();
 
-            manager.SendHttpReqeust(AppConfig.UserRespondedGameCategoriesURL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequest(AppConfig.UserRespondedGameCategoriesURL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -210,7 +210,7 @@ namespace NorlaTia.Network
         {
             ConnectionManager manager = new ConnectionManager();
 
-            manager.SendHttpReqeust(AppConfig.MyLeaderboardScore, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequest(AppConfig.MyLeaderboardScore, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)
@@ -222,21 +222,21 @@ namespace NorlaTia.Network
                         if (response.code == 200 && response.status)
                         {
                             GameStats gameResult = response.leaderboard;
-                            listener.UpdateResulAfterGameResponseUpload(gameResult, result.statusCode, response.message);
+                            listener.UpdateResultAfterGameResponseUpload(gameResult, result.statusCode, response.message);
                         }
                         else
                         {
-                            listener.UpdateResulAfterGameResponseUpload(null, result.statusCode, response.message);
+                            listener.UpdateResultAfterGameResponseUpload(null, result.statusCode, response.message);
                         }
                     }
                     else
                     {
-                        listener.UpdateResulAfterGameResponseUpload(null, result.statusCode, result.message);
+                        listener.UpdateResultAfterGameResponseUpload(null, result.statusCode, result.message);
                     }
                 }
                 else
                 {
-                    listener.UpdateResulAfterGameResponseUpload(null, result.statusCode, result.message);
+                    listener.UpdateResultAfterGameResponseUpload(null, result.statusCode, result.message);
                 }
             });
         }
@@ -244,14 +244,14 @@ namespace NorlaTia.Network
         /// <summary>
         /// Posts only fkc_id. Success depends on the body status alone; the code is not checked.
         /// </summary>
-        public static void PostQuikStrat(IFunctionPostService listener, string fkc_id)
+        public static void PostQuickStrat(IFunctionPostService listener, string fkc_id)
         {
             ConnectionManager manager = new ConnectionManager();
 
             FunctionPostRequestModel model = new FunctionPostRequestModel();
             model.fkc_id = fkc_id;
 
-            manager.SendHttpReqeust(AppConfig.PostFunctionURL, model, System.Net.Http.HttpMethod.Post).ContinueWith(task =>
+            manager.SendHttpRequest(AppConfig.PostFunctionURL, model, System.Net.Http.HttpMethod.Post).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)

@@ -16,7 +16,7 @@ namespace NorlaTia.Network
             ConnectionManager manager = new ConnectionManager();
             // task.Result is read with no fault check, so an exception thrown by the request
             // resurfaces here inside the continuation.
-            manager.SendHttpReqeust(AppConfig.LoginUrl, user, HttpMethod.Post).ContinueWith(task => {
+            manager.SendHttpRequest(AppConfig.LoginUrl, user, HttpMethod.Post).ContinueWith(task => {
                 TaskResult result = task.Result;
                 if (result.status)
                 {
@@ -39,7 +39,7 @@ namespace NorlaTia.Network
         public void RegisterUser(User user, UserAccountUIHandler listener)
         {
             ConnectionManager manager = new ConnectionManager();
-            manager.SendHttpReqeust(AppConfig.RegisterUrl, user, HttpMethod.Post).ContinueWith(task => {
+            manager.SendHttpRequest(AppConfig.RegisterUrl, user, HttpMethod.Post).ContinueWith(task => {
                 TaskResult result = task.Result;
                 if (result.status)
                 {

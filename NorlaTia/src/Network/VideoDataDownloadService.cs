@@ -15,7 +15,7 @@ namespace NorlaTia.Network
         {
             ConnectionManager manager = new ConnectionManager();
             string URL = string.Format("{0}/{1}", AppConfig.VideosDataURL, (currentVersion));
-            manager.SendHttpReqeust(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
+            manager.SendHttpRequest(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
                 if (result.status)

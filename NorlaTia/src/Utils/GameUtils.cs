@@ -19,7 +19,7 @@ namespace NorlaTia.Utils
             return list[random];
         }
 
-        public static string GetAnseredQuestionsCountDesc(List<AnsweredCategory> answeredGameList)
+        public static string GetAnsweredQuestionsCountDesc(List<AnsweredCategory> answeredGameList)
         {
             if (answeredGameList == null || answeredGameList.Count == 0)
                 return string.Empty;

@@ -111,7 +111,7 @@ namespace NorlaTia.Droid.Fragments
         public void UpdateResultOnGameCategoriesDownload(List<AnsweredCategory> list, HttpStatusCode statusCode, string message)
         {
             if (list != null)
-                Activity.RunOnUiThread(() => rvAnswered.SetAdapter(new AnsweredGameCategoryAdapter(list, Activity, "", GameUtils.GetAnseredQuestionsCountDesc(list))));
+                Activity.RunOnUiThread(() => rvAnswered.SetAdapter(new AnsweredGameCategoryAdapter(list, Activity, "", GameUtils.GetAnsweredQuestionsCountDesc(list))));
         }
 
         public void UpdateResultOnLeadersboardDownload(List<GameStats> list, HttpStatusCode statusCode, string message)
@@ -123,13 +123,13 @@ namespace NorlaTia.Droid.Fragments
         /// <summary>
         /// The user's own stats from GetLeaderboardScore.
         /// </summary>
-        public void UpdateResulAfterGameResponseUpload(GameStats gameStats, HttpStatusCode statusCode, string message)
+        public void UpdateResultAfterGameResponseUpload(GameStats gameStats, HttpStatusCode statusCode, string message)
         {
             if (gameStats == null)
                 return;
 
             AppContext.UserGameStats = gameStats;
-            AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKet, JsonConvert.SerializeObject(gameStats));
+            AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKey, JsonConvert.SerializeObject(gameStats));
             Activity.RunOnUiThread(ShowLeaders);
         }
     }

@@ -66,7 +66,7 @@ namespace NorlaTia.Droid.Fragments
             selectedCategory = category;
             selectedType = null;
             btnVideoBack.Visibility = ViewStates.Visible;
-            AppContext.gameDBManager.GetSelectedCategoryDistincrVideos(connection, category).ContinueWith(task => Activity.RunOnUiThread(() =>
+            AppContext.gameDBManager.GetSelectedCategoryDistinctVideos(connection, category).ContinueWith(task => Activity.RunOnUiThread(() =>
             {
                 ShowVideos(task.Result ?? new List<VideoInfo>(), false, category, video => LoadTypeVideos(video.TypeCode));
             }));

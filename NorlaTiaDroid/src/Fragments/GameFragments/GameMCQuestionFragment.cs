@@ -209,7 +209,7 @@ namespace NorlaTia.Droid.Fragments.GameFragments
                     SQLiteAsyncConnection dataBase = new SQLiteAsyncConnection(dataBasePath);
 
                     //Update the question with some new values
-					AppContext.gameDBManager.MarkQuestionAsAnswred(dataBase, question).ContinueWith(task =>
+					AppContext.gameDBManager.MarkQuestionAsAnswered(dataBase, question).ContinueWith(task =>
                     {
 						// A failed update is told as the catch below tells it.
 						if (task.IsFaulted)

@@ -59,7 +59,7 @@ namespace NorlaTia.Droid.Fragments.GameFragments
                         Toast.MakeText(Activity, GetString(Resource.String.network_unavailable), ToastLength.Long).Show();
                         return;
                     }
-                    GameLiveDataService.PostQuikStrat(this, selectedQuestion.fkc_id);
+                    GameLiveDataService.PostQuickStrat(this, selectedQuestion.fkc_id);
                 };
             }
             parentView.FindViewById<Button>(Resource.Id.btn_next_question).Click += delegate { ((GamePlayActivity)Activity).PlayNextQuestion(); };
