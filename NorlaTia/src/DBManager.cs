@@ -195,28 +195,25 @@ namespace NorlaTia
                     var oks = cards.Where(card => (!card.IsAlreadySelected) && card.CardType == EnumCardType.OK).ToList();
                     var dayEnds = cards.Where(card => (!card.IsAlreadySelected) && card.CardType == EnumCardType.DayEnd).ToList();
 
-                    // The numbers passed here follow the stored CardType values as this code pairs
-                    // them: MorningGlow 1, OK 2, YesNo 3, TextInput 4, DayEnd 5. They must stay in
-                    // step with the enum.
                     if (morningGlows.Count == 0)
                     {
-                        await ResetIsSelectedFlag(connection, 1);
+                        await ResetIsSelectedFlag(connection, (int)EnumCardType.MorningGlow);
                     }
                     if (yesNos.Count == 0)
                     {
-                        await ResetIsSelectedFlag(connection, 3);
+                        await ResetIsSelectedFlag(connection, (int)EnumCardType.YesNo);
                     }
                     if (textInputs.Count == 0)
                     {
-                        await ResetIsSelectedFlag(connection, 4);
+                        await ResetIsSelectedFlag(connection, (int)EnumCardType.TextInput);
                     }
                     if (oks.Count == 0)
                     {
-                        await ResetIsSelectedFlag(connection, 2);
+                        await ResetIsSelectedFlag(connection, (int)EnumCardType.OK);
                     }
                     if (dayEnds.Count == 0)
                     {
-                        await ResetIsSelectedFlag(connection, 5);
+                        await ResetIsSelectedFlag(connection, (int)EnumCardType.DayEnd);
                     }
                 }
 

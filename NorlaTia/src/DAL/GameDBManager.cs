@@ -65,25 +65,23 @@ namespace NorlaTia.DAL
                 // progress.
                 if (morningGlowCards.Count == 0)
                 {
-                    await ResetIsSelectedFlag(connection, 1);
+                    await ResetIsSelectedFlag(connection, (int)EnumCardType.MorningGlow);
                 }
                 if (yesNoCards.Count == 0)
                 {
-                    await ResetIsSelectedFlag(connection, 3);
+                    await ResetIsSelectedFlag(connection, (int)EnumCardType.YesNo);
                 }
                 if (textInputCards.Count == 0)
                 {
-                    await ResetIsSelectedFlag(connection, 4);
+                    await ResetIsSelectedFlag(connection, (int)EnumCardType.TextInput);
                 }
                 if (okCards.Count == 0)
                 {
-                    // Numbers passed here are the stored cardType values; OK uses 2, not the order
-                    // these checks run in.
-                    await ResetIsSelectedFlag(connection, 2);
+                    await ResetIsSelectedFlag(connection, (int)EnumCardType.OK);
                 }
                 if (dayEndCards.Count == 0)
                 {
-                    await ResetIsSelectedFlag(connection, 5);
+                    await ResetIsSelectedFlag(connection, (int)EnumCardType.DayEnd);
                 }
                 return true;
             }
