@@ -65,9 +65,7 @@ namespace NorlaTia
             //Add one text input card
             TimewiseCardModel randomText = new TimewiseCardModel();
             randomText.cardType = TimewiseCardType.RandomText;
-            randomText.card = new Card();
-            // Replaces the new Card just made with the rule's own card, so answers land on the
-            // rule.
+            // The rule's own card, so answers land on the rule.
             randomText.card = rule.RandomTextResponse;
             randomText.card.CardType = EnumCardType.TextInput;
             time = time.AddHours(1);
@@ -106,7 +104,6 @@ namespace NorlaTia
 
             TimewiseCardModel randomYesNo = new TimewiseCardModel();
             randomYesNo.cardType = TimewiseCardType.RandomYesNo;
-            randomYesNo.card = new Card();
             randomYesNo.card = rule.RandomYesNo;
             randomYesNo.card.CardType = EnumCardType.YesNo;
             time = time.AddHours(1);
@@ -166,7 +163,6 @@ namespace NorlaTia
             //Add one Ok text input card
             TimewiseCardModel randomOk = new TimewiseCardModel();
             randomOk.cardType = TimewiseCardType.RandomOk;
-            randomOk.card = new Card();
             randomOk.card = rule.RandomOK;
             randomOk.card.CardType = EnumCardType.OK;
             time = time.AddHours(1);
@@ -185,7 +181,6 @@ namespace NorlaTia
 
             TimewiseCardModel randomDayEnd = new TimewiseCardModel();
             randomDayEnd.cardType = TimewiseCardType.RandomDayEnd;
-            randomDayEnd.card = new Card();
             randomDayEnd.card = rule.RandomDayEnd;
             randomDayEnd.card.CardType = EnumCardType.DayEnd;
             time = time.AddHours(1);

@@ -43,7 +43,6 @@ namespace NorlaTia.Network
 
         private HttpRequestMessage GetHttpRequest(string url, HttpMethod method)
         {
-            _ = new HttpClientHandler();
             // RelativeOrAbsolute lets the same string serve as the request URI and as the client
             // base address.
             HttpRequestMessage request = new HttpRequestMessage(method, new Uri(url, UriKind.RelativeOrAbsolute));
@@ -68,7 +67,7 @@ namespace NorlaTia.Network
                 // instance throws on the duplicate key and comes back through the catch as a
                 // failed result.
                 if (!string.IsNullOrEmpty(AppConfig.AuthorizationToken))
-                    AddHeader(AppConfig.AuthorizationKey, "Bearer " + AppConfig.AuthorizationToken);
+                    AddHeader(AppConfig.AuthorizationKey, AppConfig.BearerKey + " " + AppConfig.AuthorizationToken);
 
                 HttpClient client = GetHttpClient(url);
                 HttpRequestMessage request = GetHttpRequest(url, method);

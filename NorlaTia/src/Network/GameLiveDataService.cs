@@ -53,7 +53,7 @@ namespace NorlaTia.Network
             ConnectionManager manager = new ConnectionManager();
             // The gameID is appended straight after the base URL. For id 7 this gives "...URL" +
             // "7/questions", so the base must end with a slash.
-            string URL = (AppConfig.GameCategoryQuestionsListURL + gameID.ToString() + "/questions");
+            string URL = AppConfig.GameCategoryQuestionsListURL + gameID.ToString() + "/questions";
             manager.SendHttpRequest(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;

@@ -14,7 +14,7 @@ namespace NorlaTia.Network
         public static void DownloadVideosData(IVideoDataDownloadService listener, int currentVersion)
         {
             ConnectionManager manager = new ConnectionManager();
-            string URL = string.Format("{0}/{1}", AppConfig.VideosDataURL, (currentVersion));
+            string URL = string.Format("{0}/{1}", AppConfig.VideosDataURL, currentVersion);
             manager.SendHttpRequest(URL, null, System.Net.Http.HttpMethod.Get).ContinueWith(task =>
             {
                 TaskResult result = task.Result;
