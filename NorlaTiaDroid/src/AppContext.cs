@@ -75,7 +75,7 @@ namespace NorlaTia.Droid
          // Order matters: userDataHandler must exist before this, and InitDB runs afterwards
          // because it may clear the todayCardRule restored here.
          ReadUserData();
-         LoadCustomeFonts();
+         LoadCustomFonts();
          InitDB();
          // If it is not start of app then it means app is in foreground
          isForeground = true;
@@ -237,7 +237,7 @@ namespace NorlaTia.Droid
          string catstring = JsonConvert.SerializeObject(selectedBgCategory);
          userDataHandler.saveStringValue(LocalConstants.CatgKey, catstring);
       }
-      public void LoadCustomeFonts()
+      public void LoadCustomFonts()
       {
 
          tfElspeth = Android.Graphics.Typeface.CreateFromAsset(Assets, "Elspeth.ttf");
@@ -245,7 +245,7 @@ namespace NorlaTia.Droid
 
 
       }
-      public static void CancelLocaAllLocalNotifications(List<TimewiseCardModel> list)
+      public static void CancelAllLocalNotifications(List<TimewiseCardModel> list)
       {
          LocalNotificationManager localNotificationManager = new LocalNotificationManager(context);
          localNotificationManager.CancelAllNotifications(list);
@@ -294,10 +294,9 @@ namespace NorlaTia.Droid
          //make the call to login.
          if(!string.IsNullOrEmpty(email) &&
             !string.IsNullOrEmpty(password)){
-            // This local shadows the static user field; the static one is updated only in
-            // UpdateUIAfterLogin.
-            var user = new LoginRequestPayloadModel(email, password);
-            UserAccountHandler.LoginUser(user, this);
+            // The static user is updated only in UpdateUIAfterLogin.
+            var loginPayload = new LoginRequestPayloadModel(email, password);
+            UserAccountHandler.LoginUser(loginPayload, this);
          }
       }
 

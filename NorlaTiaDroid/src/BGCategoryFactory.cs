@@ -29,18 +29,18 @@ namespace NorlaTia.Droid
             List<Drawable> files = new List<Drawable>();
 
             Android.Content.Res.AssetManager assets = context.Assets;
-            String[] files1 = assets.List("Thumbnails/Categories");
+            String[] fileNames = assets.List("Thumbnails/Categories");
 
             int personalCatgIndex = -1;
 
-            for (int i = 0; i < files1.Length; i++)
+            for (int i = 0; i < fileNames.Length; i++)
             {
                 Drawable d;
-                using (Stream str = assets.Open("Thumbnails/Categories/" + files1[i]))
+                using (Stream str = assets.Open("Thumbnails/Categories/" + fileNames[i]))
                     d = Drawable.CreateFromStream(str, null);
 
                 BackgroundCategory catg = new BackgroundCategory();
-                catg.CName = files1[i];
+                catg.CName = fileNames[i];
                 catg.CImage = d;
                 // Any asset name containing "Personal" marks the user-photo category; if several
                 // do, the last one wins.
@@ -71,15 +71,15 @@ namespace NorlaTia.Droid
             List<Drawable> files = new List<Drawable>();
 
             Android.Content.Res.AssetManager assets = context.Assets;
-            String[] files1 = assets.List("Thumbnails/" + categoryName);
-            for (int i = 0; i < files1.Length; i++)
+            String[] fileNames = assets.List("Thumbnails/" + categoryName);
+            for (int i = 0; i < fileNames.Length; i++)
             {
                 Drawable d;
-                using (Stream str = assets.Open("Thumbnails/" + categoryName + "/" + files1[i]))
+                using (Stream str = assets.Open("Thumbnails/" + categoryName + "/" + fileNames[i]))
                     d = Drawable.CreateFromStream(str, null);
 
                 AppBackground bg = new AppBackground();
-                bg.BGName = files1[i];
+                bg.BGName = fileNames[i];
                 bg.BGImage = d;
                 bgList.Add(bg);
             }
@@ -107,12 +107,12 @@ namespace NorlaTia.Droid
                     d = Drawable.CreateFromStream(str, null);
                 Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
 
-                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(context);
+                int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(context);
 
 
                 // Stretched to the exact screen size, so the aspect ratio follows the screen, not
                 // the image.
-                Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHieght[0], widthHieght[1], true);
+                Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHeight[0], widthHeight[1], true);
 
                 // Recycling the source at once frees its native memory before the next decode,
                 // unless the scale gave back the source itself, as it does at the same size.
@@ -152,10 +152,10 @@ namespace NorlaTia.Droid
                     d = Drawable.CreateFromStream(str, null);
                 Bitmap oldBitmap = ((BitmapDrawable)d).Bitmap;
 
-                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(context);
+                int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(context);
 
 
-                Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHieght[0], widthHieght[1], true);
+                Bitmap bitmap = Bitmap.CreateScaledBitmap(oldBitmap, widthHeight[0], widthHeight[1], true);
 
                 if (bitmap != oldBitmap)
                     oldBitmap.Recycle();
@@ -219,8 +219,8 @@ namespace NorlaTia.Droid
 
             if (str != null)
             {
-                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(_context);
-                photoModified = BitmapHelper.DecodeBitmapFromStream(_context, str, widthHieght[0], widthHieght[1]);
+                int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(_context);
+                photoModified = BitmapHelper.DecodeBitmapFromStream(_context, str, widthHeight[0], widthHeight[1]);
             }
             return photoModified;
 

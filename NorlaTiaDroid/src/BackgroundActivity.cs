@@ -29,7 +29,7 @@ namespace NorlaTia.Droid
     [Activity(Icon = "@mipmap/icon", Label = "BackgroundActivity", WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateAlwaysHidden, ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
     public class BackgroundActivity : BaseActivity, IImageDownloader
     {
-        private const String TAG_CetegoryFragment = "CetgoryFragment";
+        private const String TAG_CategoryFragment = "CetgoryFragment";
         private const String TAG_BackgroundFragment = "BackgroundsFragment";
         BackgroundCategoryFragment catgFragment;
         BackgroundFragment bgListFragment;
@@ -72,7 +72,7 @@ namespace NorlaTia.Droid
             screenTitle = FindViewById<TextView>(Resource.Id.appbar_title);
             btnBack.Click += (object sender, EventArgs e) =>
               {
-                  if (btnBack.Tag.Equals(TAG_CetegoryFragment))
+                  if (btnBack.Tag.Equals(TAG_CategoryFragment))
                   {
                       this.Finish();
                   }
@@ -85,8 +85,8 @@ namespace NorlaTia.Droid
                           bgListFragment.bgList = null;
                           bgListFragment.adapter = null;
                       }
-                      btnBack.Tag = TAG_CetegoryFragment;
-                      btnSave.Tag = TAG_CetegoryFragment;
+                      btnBack.Tag = TAG_CategoryFragment;
+                      btnSave.Tag = TAG_CategoryFragment;
                       btnSave.Visibility = ViewStates.Gone;
                       screenTitle.Text = GetString(Resource.String.title_all_bg_themes);
                       RemoveFragmentByTag(TAG_BackgroundFragment);
@@ -101,7 +101,7 @@ namespace NorlaTia.Droid
                 {
                     OnSaveBackground();
                 }
-                else if (btnSave.Tag.Equals(TAG_CetegoryFragment))
+                else if (btnSave.Tag.Equals(TAG_CategoryFragment))
                 {
                     OnSavePersonalCatg();
                 }
@@ -111,8 +111,8 @@ namespace NorlaTia.Droid
 
         public void LoadCategoryFragment()
         {
-            btnBack.Tag = TAG_CetegoryFragment;
-            btnSave.Tag = TAG_CetegoryFragment;
+            btnBack.Tag = TAG_CategoryFragment;
+            btnSave.Tag = TAG_CategoryFragment;
             btnSave.Visibility = ViewStates.Gone;
             screenTitle.Text = GetString(Resource.String.title_all_bg_themes);
             // Added, not replaced, and put on the back stack, so the background list sits on top
@@ -124,12 +124,12 @@ namespace NorlaTia.Droid
                 catgFragment = new BackgroundCategoryFragment();
             }
 
-            transaction.Add(Resource.Id.container, catgFragment, TAG_CetegoryFragment);
+            transaction.Add(Resource.Id.container, catgFragment, TAG_CategoryFragment);
             transaction.AddToBackStack(null);
             transaction.Commit();
         }
 
-        public void LoadBackgrounsListFragment(BackgroundCategory category)
+        public void LoadBackgroundsListFragment(BackgroundCategory category)
         {
             btnBack.Tag = TAG_BackgroundFragment;
             btnSave.Tag = TAG_BackgroundFragment;
@@ -258,7 +258,7 @@ namespace NorlaTia.Droid
 
                 btnSave.Visibility = ViewStates.Visible;
 
-                btnSave.Tag = TAG_CetegoryFragment;
+                btnSave.Tag = TAG_CategoryFragment;
 
                 // Broadcast asking the media scanner to index the new photo file.
                 var mediaScanIntent = new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE");
@@ -266,9 +266,9 @@ namespace NorlaTia.Droid
                 mediaScanIntent.SetData(contentUri);
                 this.SendBroadcast(mediaScanIntent);
 
-                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(this);
+                int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(this);
 
-                Bitmap bitmap = BitmapHelper.DecodeBitmapFromPath(App._file.Path, widthHieght[0], widthHieght[1]);
+                Bitmap bitmap = BitmapHelper.DecodeBitmapFromPath(App._file.Path, widthHeight[0], widthHeight[1]);
 
                 if (catgFragment != null)
                 {
@@ -291,7 +291,7 @@ namespace NorlaTia.Droid
             {
                 btnSave.Visibility = ViewStates.Visible;
 
-                btnSave.Tag = TAG_CetegoryFragment;
+                btnSave.Tag = TAG_CategoryFragment;
 
                 btnBack.Visibility = ViewStates.Visible;
 
@@ -305,7 +305,7 @@ namespace NorlaTia.Droid
 
                     if (!string.IsNullOrEmpty(path))
                     {
-                        int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(this);
+                        int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(this);
                         if (catgFragment != null)
                         {
                             selectedCategory.CameraImgPath = path;
@@ -343,7 +343,7 @@ namespace NorlaTia.Droid
             }
         }
 
-        private void SelectePersonalCategory(BackgroundCategory catg)
+        private void SelectPersonalCategory(BackgroundCategory catg)
         {
             AppContext.selectedBgCategory = catg;
             String json = JsonConvert.SerializeObject(catg);

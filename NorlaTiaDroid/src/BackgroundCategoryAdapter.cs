@@ -54,9 +54,9 @@ namespace NorlaTia.Droid
             if (!String.IsNullOrEmpty(personalCatgImgFilePath))
             {
 
-                int[] widthHieght = EnvironmentInfo.GetDeviceWidthHieght(_context);
+                int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(_context);
                 var rotation = BitmapHelper.GetPhotoOrientation(_context, personalCatgImgFilePath);
-                PersonalCatgBitmap = BitmapHelper.DecodeBitmapFromPath(personalCatgImgFilePath, widthHieght[0], widthHieght[1]);
+                PersonalCatgBitmap = BitmapHelper.DecodeBitmapFromPath(personalCatgImgFilePath, widthHeight[0], widthHeight[1]);
                 PersonalCatgBitmap = BitmapHelper.RotateBitmap(PersonalCatgBitmap, rotation);
             }
         }
@@ -166,7 +166,7 @@ namespace NorlaTia.Droid
                 else
                 {
 
-                    ((BackgroundActivity)adapter._context).LoadBackgrounsListFragment(adapter.list[position]);
+                    ((BackgroundActivity)adapter._context).LoadBackgroundsListFragment(adapter.list[position]);
 
                 }
 

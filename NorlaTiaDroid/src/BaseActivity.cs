@@ -277,7 +277,7 @@ namespace NorlaTia.Droid
         /// The permissions are always requested, and the answer comes to onPermissionsResponse
         /// through OnRequestPermissionsResult.
         /// </summary>
-        public void RequestPermissions(string[] permissions, int reqeustCode)
+        public void RequestPermissions(string[] permissions, int requestCode)
         {
             //Check permission
             int count = 0;
@@ -293,12 +293,12 @@ namespace NorlaTia.Droid
             {
                 //No permission called for any of the above mentioned permission earlier.
                 //This indicates a first time call for permission and hence system permission dialogs should be shown.
-                ActivityCompat.RequestPermissions(this, permissions, reqeustCode);
+                ActivityCompat.RequestPermissions(this, permissions, requestCode);
             }
             else
             {
                 // Denied before: the system asks again, so the caller learns the real answer.
-                ActivityCompat.RequestPermissions(this, permissions, reqeustCode);
+                ActivityCompat.RequestPermissions(this, permissions, requestCode);
             }
         }
 

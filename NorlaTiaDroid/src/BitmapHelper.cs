@@ -75,9 +75,9 @@ namespace NorlaTia.Droid
 			int inSampleSize = 1;
 			if(actualHeight > reqHeight || actualWidth > reqWidth)
 			{
-				var heightRatio = actualHeight / 2;
-				var widthRatio = actualWidth / 2;
-				while(heightRatio / inSampleSize > reqHeight && widthRatio / inSampleSize > reqWidth)
+				var halfHeight = actualHeight / 2;
+				var halfWidth = actualWidth / 2;
+				while(halfHeight / inSampleSize > reqHeight && halfWidth / inSampleSize > reqWidth)
 				{
 					inSampleSize *= 2;
 				}
@@ -194,10 +194,10 @@ namespace NorlaTia.Droid
 			string photoPath = AppContext.userDataHandler.getStringValue(LocalConstants.PersonalCatgImgPathKey);
 			if(!string.IsNullOrEmpty(photoPath))
 			{
-				int[] widthHeigth = EnvironmentInfo.GetDeviceWidthHieght(_context);
+				int[] widthHeight = EnvironmentInfo.GetDeviceWidthHeight(_context);
 
 				int imageOrientation = GetPhotoOrientation(_context, photoPath);
-				photo = DecodeBitmapFromPath(photoPath, widthHeigth[0], widthHeigth[1]);
+				photo = DecodeBitmapFromPath(photoPath, widthHeight[0], widthHeight[1]);
 				photo = RotateBitmap(photo, imageOrientation);
 			}
 			return photo;
@@ -207,7 +207,7 @@ namespace NorlaTia.Droid
 
 	public class EnvironmentInfo
 	{
-		public static int[] GetDeviceWidthHieght(Context context)
+		public static int[] GetDeviceWidthHeight(Context context)
 		{
 			int[] info = new int[2];
 			DisplayMetrics displayMetrics = context.Resources.DisplayMetrics;

@@ -76,7 +76,7 @@ namespace NorlaTia.Droid
             tvLogOut.PaintFlags = tvLogOut.PaintFlags | PaintFlags.UnderlineText;
             tvLogOut.Click += (c, d) =>
             {
-                OpenLogoutConfirDialog();
+                OpenLogoutConfirmDialog();
             };
         }
 
@@ -422,11 +422,11 @@ namespace NorlaTia.Droid
 
         private void OkActionScrEffectSelection()
         {
-            string[] screenefectArr = this.Resources.GetStringArray(Resource.Array.screen_effect_array);
+            string[] screenEffectArr = this.Resources.GetStringArray(Resource.Array.screen_effect_array);
             if (selectionDialog.ListView.CheckedItemPosition >= 0)
             {
                 selectedItemIndex = selectionDialog.ListView.CheckedItemPosition;
-                string text = screenefectArr[selectedItemIndex];
+                string text = screenEffectArr[selectedItemIndex];
                 tvScreenEffects.Text = text;
                 selectionDialog.Dismiss();
             }
@@ -698,7 +698,7 @@ namespace NorlaTia.Droid
             progressDialog.SetProgressStyle(ProgressDialogStyle.Spinner);
             UserAccountHandler.UpdateProfile(user, this);
         }
-        void OpenLogoutConfirDialog()
+        void OpenLogoutConfirmDialog()
         {
 
             using (var builder = new AlertDialog.Builder(this))

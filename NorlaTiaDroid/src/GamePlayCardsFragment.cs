@@ -25,14 +25,14 @@ namespace NorlaTia.Droid
         ProgressDialog progressDialog;
         private ViewPager viewPager;
         private PagerTabStrip pager;
-        List<BaseFragment> fragmenstList;
+        List<BaseFragment> fragmentsList;
         const string TAG_GameTitleFrag = "GameTitleFragment";
         const string TAG_GameQuestFrag = "GameQuestionFragment";
         const string TAG_ResponseReviewFrag = "ResponseReviewFragment";
         const string TAG_GameResultFrag = "GameResultFragment";
         GameCategoryTitleFragment catgTitleFrag;
         GameMCQuestionFragment questFrag;
-        ResponseReviewFragment responseResviewFrag;
+        ResponseReviewFragment responseReviewFrag;
         GameResultFragment resultFrag;
 
         View parentView;
@@ -92,16 +92,16 @@ namespace NorlaTia.Droid
 
         public void LoadResponseReviewFragment(GameQuestion question) {
             selectedQuestion = question;
-            responseResviewFrag = new ResponseReviewFragment();
-            responseResviewFrag.selectedCategory = selectedGameCategory;
-            responseResviewFrag.selectedQuestion = question;
+            responseReviewFrag = new ResponseReviewFragment();
+            responseReviewFrag.selectedCategory = selectedGameCategory;
+            responseReviewFrag.selectedQuestion = question;
 
             var trans = ChildFragmentManager.BeginTransaction();
-            trans.Replace(Resource.Id.mainContentFrameFull, responseResviewFrag, TAG_ResponseReviewFrag);
+            trans.Replace(Resource.Id.mainContentFrameFull, responseReviewFrag, TAG_ResponseReviewFrag);
             trans.Commit();
         }
 
-        public void LoadResulFragment() {
+        public void LoadResultFragment() {
             resultFrag = new GameResultFragment();
             resultFrag.selectedCategory = selectedGameCategory;
             resultFrag.selectedQuestion = selectedQuestion;
@@ -125,11 +125,11 @@ namespace NorlaTia.Droid
                     // view work is posted back through RunOnUiThread.
                     AppContext.gameDBManager.GetRandomQuestionOfSelectedCategory(conn, selectedGameCategory.gcc_id)
                         .ContinueWith(t => {
-                            var something = t.Result;
+                            var question = t.Result;
 
                             Activity.RunOnUiThread(() => {
-                                if (something != null) { // record found against gcc_id
-                                    selectedQuestion = something;
+                                if (question != null) { // record found against gcc_id
+                                    selectedQuestion = question;
                                     StartGame();
                                 } else {
                                     // On a plain replay with no local question the activity is
@@ -280,10 +280,10 @@ namespace NorlaTia.Droid
 
                 AppContext.userDataHandler.saveStringValue(AppConstants.GameQuestionResponseListKey, string.Empty);
                 // Save Updated Stats
-                var jsonBdy = JsonConvert.SerializeObject(gameStats);
+                var jsonBody = JsonConvert.SerializeObject(gameStats);
                 // Stats are saved in storage and in memory, so later screens read the values the
                 // server returned.
-                AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKey, jsonBdy);
+                AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKey, jsonBody);
 
                 AppContext.UserGameStats = gameStats;
 

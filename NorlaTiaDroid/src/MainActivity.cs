@@ -191,7 +191,7 @@ namespace NorlaTia.Droid
             };
             btnMyBiz.Click += delegate
             {
-                LoadGameSelectionFragmant();
+                LoadGameSelectionFragment();
             };
 
             tvSelectDate.Click += delegate
@@ -253,7 +253,7 @@ namespace NorlaTia.Droid
             transaction.Replace(Resource.Id.container, demoFrag, TAG_DemoFragment);
             transaction.Commit();
         }
-        public void LoadGameSelectionFragmant()
+        public void LoadGameSelectionFragment()
         {
             SetupBottombarState(btnMyBiz);
             btnShareScreen.Visibility = ViewStates.Gone;
@@ -584,7 +584,7 @@ namespace NorlaTia.Droid
         }
         #endregion
 
-        public void ShareScreeShot(View view)
+        public void ShareScreenShot(View view)
         {
             progressDialog = ProgressDialog.Show(this, GetString(Resource.String.progress_please_wait), GetString(Resource.String.progress_taking_screenshot), false);
             progressDialog.SetProgressStyle(ProgressDialogStyle.Spinner);
@@ -673,7 +673,7 @@ namespace NorlaTia.Droid
         {
             if (requestCode == REQUEST_STORAGE && isGranted)
             {
-                ShareScreeShot(parentView);
+                ShareScreenShot(parentView);
             }
         }
         #region Receivers

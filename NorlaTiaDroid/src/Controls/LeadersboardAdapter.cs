@@ -63,8 +63,8 @@ namespace NorlaTia.Droid.Controls
 
                     MyBizGameUtils.SetCoinImage(gameStats, footer.imgCoin);
 
-                    footer.txtUserCurrentLeveDetail.Visibility = ViewStates.Visible;
-                    footer.txtUserCurrentLeveDetail.Text = MyBizGameUtils.GetUserCurrentLevelDesc(gameStats);
+                    footer.txtUserCurrentLevelDetail.Visibility = ViewStates.Visible;
+                    footer.txtUserCurrentLevelDetail.Text = MyBizGameUtils.GetUserCurrentLevelDesc(gameStats);
                 }
             }
         }
@@ -113,13 +113,13 @@ namespace NorlaTia.Droid.Controls
         public ImageView imgLogo { get; set; }
         public ImageView imgCoin { get; set; }
         public TextView txtGameStats { get; set; }
-        public TextView txtUserCurrentLeveDetail { get; set; }
+        public TextView txtUserCurrentLevelDetail { get; set; }
 
         public LeadersboardFooterViewHolder(View footerview) : base(footerview) {
             imgLogo = footerview.FindViewById<ImageView>(Resource.Id.imgfooterLogo);
             imgCoin = footerview.FindViewById<ImageView>(Resource.Id.img_user_level_coin);
             txtGameStats = footerview.FindViewById<TextView>(Resource.Id.tv_footer_gameinstructions);
-            txtUserCurrentLeveDetail = footerview.FindViewById<TextView>(Resource.Id.txt_user_Current_level_desc);
+            txtUserCurrentLevelDetail = footerview.FindViewById<TextView>(Resource.Id.txt_user_Current_level_desc);
         }
     }
 }

@@ -106,10 +106,10 @@ namespace NorlaTia.Droid.Notifications
                 //Create a notification manager and with notifications
                 NotificationManagerCompat notificationManager = NotificationManagerCompat.From(context);
                 //Set notification params
-                NotificationCompat.BigTextStyle bigTextStlye = new NotificationCompat.BigTextStyle();
+                NotificationCompat.BigTextStyle bigTextStyle = new NotificationCompat.BigTextStyle();
                 // The card's markup is rendered to its plain text.
                 string NotificationText = Html.FromHtml(timewiseCard.card.Screen1Text).ToString();
-                bigTextStlye.BigText(NotificationText);
+                bigTextStyle.BigText(NotificationText);
                 // The channel must exist before the builder posts to it on API 26+; a card with no
                 // sound goes to the silent channel.
                 CreateNotificationChannel(context, timewiseCard);
@@ -120,7 +120,7 @@ namespace NorlaTia.Droid.Notifications
                     .SetSmallIcon(Resource.Drawable.norlatia)
                     .SetContentTitle("NorlaTia")
                     .SetContentText(NotificationText)
-                    .SetStyle(bigTextStlye)
+                    .SetStyle(bigTextStyle)
                     .SetWhen(Java.Lang.JavaSystem.CurrentTimeMillis())
                     .SetAutoCancel(true);
                 // Below API 26 the builder's sound is what plays; from 26 on the channel's sound

@@ -33,7 +33,7 @@ namespace NorlaTia.Droid.Utils
             var sdcardPath = Path.Combine(docsPath, imageName);
 
             if (File.Exists(sdcardPath)) {
-                var screenWidthHeight = EnvironmentInfo.GetDeviceWidthHieght(context);
+                var screenWidthHeight = EnvironmentInfo.GetDeviceWidthHeight(context);
 
                 return BitmapHelper.DecodeBitmapFromPath(sdcardPath, screenWidthHeight[0], screenWidthHeight[1]);
             }

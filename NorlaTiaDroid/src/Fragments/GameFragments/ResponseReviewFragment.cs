@@ -90,7 +90,7 @@ namespace NorlaTia.Droid.Fragments.GameFragments
             Button btnSubmit = parentView.FindViewById<Button>(Resource.Id.btn_next);
 			btnSubmit.Click += (object sender, EventArgs e) =>
 			{
-				((GamePlayCardsFragment)ParentFragment).LoadResulFragment();
+				((GamePlayCardsFragment)ParentFragment).LoadResultFragment();
 			};
 
             //show user score
