@@ -124,11 +124,11 @@ namespace NorlaTia
         }
 
         /// <summary>
-        /// Falls back to "6:30 AM" when there is no user or no start time.
+        /// Falls back to the default day start when there is no user or no start time.
         /// </summary>
         public static string GetUserStartDayTime(User user)
         {
-            string retValue = "6:30 AM";
+            string retValue = AppConfig.DefaultDayStartTime;
                 
             if ((user != null) && (!string.IsNullOrEmpty(user.StartTime)))
             {

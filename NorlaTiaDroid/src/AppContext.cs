@@ -272,7 +272,7 @@ namespace NorlaTia.Droid
       public static string GetUserStartDayTime()
       {
          // Used when no user is loaded.
-         var startTime = "6:30 AM";
+         var startTime = AppConfig.DefaultDayStartTime;
          if (user != null){
             startTime = user.StartTime;
          }

@@ -373,8 +373,7 @@ namespace NorlaTia.Droid
 
         public override void onPermissionsResponse(int requestCode, Boolean isGranted)
         {
-            // Code 2 matches the camera permission request made by the category adapter.
-            if ((requestCode == 2) & isGranted)
+            if ((requestCode == REQUEST_CAMERA) & isGranted)
             {
                 DispatchCameraIntent();
             }                

@@ -161,7 +161,7 @@ namespace NorlaTia.Droid
 
                 if (adapter.list[position].CName.Contains("Personal"))
                 {
-                    ((BaseActivity)adapter._context).RequestPermissions(BaseActivity.PERMISSIONS_CAMERA, 2);
+                    ((BaseActivity)adapter._context).RequestPermissions(BaseActivity.PERMISSIONS_CAMERA, BaseActivity.REQUEST_CAMERA);
                 }
                 else
                 {

@@ -45,7 +45,7 @@ namespace NorlaTia.Droid
         protected virtual void SetupStatusBar()
         {
             // Status bar colouring needs API 21, so older versions keep the default bar.
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 return;
             }
@@ -77,7 +77,7 @@ namespace NorlaTia.Droid
                         // From Android N on, file URIs may not be passed to other apps, so a
                         // FileProvider URI with read permission is used; older versions pass the
                         // plain file URI.
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.N)
+                        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.N)
                         {
                             photoURI = FileProvider.GetUriForFile(this.ApplicationContext,GetString(Resource.String.file_provider_authority),App._file);
                             intent.AddFlags(ActivityFlags.GrantReadUriPermission);
@@ -232,7 +232,7 @@ namespace NorlaTia.Droid
             if (tv != null)
             {
                 InputMethodManager imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
-                imm.HideSoftInputFromWindow(tv.WindowToken, 0);
+                imm.HideSoftInputFromWindow(tv.WindowToken, HideSoftInputFlags.None);
             }
         }
 

@@ -859,6 +859,8 @@ namespace Android.App
     /// <summary>Keeps the pending alarms in Host.Alarms; setting one for the same PendingIntent replaces it.</summary>
     public class AlarmManager : Java.Lang.Object
     {
+        public const long IntervalDay = 86400000L;
+
         public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
             SetRepeating(type, triggerAtMillis, 0, operation);

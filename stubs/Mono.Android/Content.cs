@@ -263,6 +263,8 @@ namespace Android.Content
 
     public class IntentFilter : Java.Lang.Object
     {
+        public const int SystemLowPriority = -1000;
+
         public IntentFilter(string action)
         {
             Action = action;

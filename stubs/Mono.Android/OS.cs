@@ -42,7 +42,9 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Lollipop = 21,
         N = 24,
+        O = 26,
         P = 28
     }
 

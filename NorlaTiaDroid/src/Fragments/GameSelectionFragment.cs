@@ -93,7 +93,7 @@ namespace NorlaTia.Droid.Fragments
                     AppContext.userDataHandler.saveStringValue(AppConstants.GAME_CATEGORY_LIST_KEY, JsonConvert.SerializeObject(list));
                     ShowCategories(list);
                 }
-                else if ((int)statusCode == 401)
+                else if (statusCode == HttpStatusCode.Unauthorized)
                 {
                     // An unauthorized request means the login has to be done again.
                     Intent intent = new Intent(Activity, typeof(LoginActivity));

@@ -34,7 +34,7 @@ namespace NorlaTia.Droid.Notifications
             TimewiseCardModel timewiseCard = JsonConvert.DeserializeObject<TimewiseCardModel>(timewiseCardStr);
             // Below API 21 the running-task list still shows the top activity; from 21 on only
             // this app's own tasks are listed, so AppTasks is used instead.
-            if ((int)Build.VERSION.SdkInt < 21)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop)
             {
                 ActivityManager am = (ActivityManager)context.GetSystemService(Context.ActivityService);
                 IList<ActivityManager.RunningTaskInfo> taskInfo = am.GetRunningTasks(int.MaxValue);
@@ -149,12 +149,12 @@ namespace NorlaTia.Droid.Notifications
             return builder;
         }
         /// <summary>
-        /// Falls back to 6:30 AM to 6:30 PM when no user or no times are saved. Parse gives today's
-        /// date with that time.
+        /// Falls back to the default day times when no user or no times are saved. Parse gives
+        /// today's date with that time.
         /// </summary>
         public bool IsNotificationSoundEnabled(TimewiseCardModel timewiseCard){
-            string userStartTime = "6:30 AM";
-            string userEndTime = "6:30 PM";
+            string userStartTime = AppConfig.DefaultDayStartTime;
+            string userEndTime = AppConfig.DefaultDayEndTime;
             if (AppContext.user!=null)
             {
                 if(!string.IsNullOrEmpty(AppContext.user.StartTime))
@@ -181,7 +181,7 @@ namespace NorlaTia.Droid.Notifications
         /// </summary>
         public void CreateNotificationChannel(Context context,TimewiseCardModel timewiseCard)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 string name = context.GetString(Resource.String.channel_name);
                 string description = context.GetString(Resource.String.channel_description);

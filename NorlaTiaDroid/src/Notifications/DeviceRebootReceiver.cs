@@ -10,18 +10,16 @@ using SQLite;
 namespace NorlaTia.Droid.Notifications
 {
     /// <summary>
-    /// Priority -1000 makes this run after other boot receivers of the same broadcast.
+    /// The system's low priority makes this run after other boot receivers of the same broadcast.
     /// </summary>
     [BroadcastReceiver]
-    [IntentFilter(new[] { Intent.ActionBootCompleted }, Priority = -1000)]
+    [IntentFilter(new[] { Intent.ActionBootCompleted }, Priority = IntentFilter.SystemLowPriority)]
     public class DeviceRebootReceiver : BroadcastReceiver
     {
         public override void OnReceive(Context context, Intent intent)
         {
             UserDataHandler userDataHandler = new UserDataHandler();
             RulesInfo todayCardRule = null;
-            // Read here but not used in this method.
-            string prevNotificationSchduleDate = userDataHandler.getStringValue(LocalConstants.PrevScheduledNotificationsDateKey);
             string ruleJsonStr = userDataHandler.getStringValue(LocalConstants.TodayRuleKey);
             if (!string.IsNullOrEmpty(ruleJsonStr))
             {
@@ -103,8 +101,8 @@ namespace NorlaTia.Droid.Notifications
             
             if (cardsList != null)
             {
-                string userStartTime = "6:30 AM";
-                string userEndTime = "6:30 PM";
+                string userStartTime = AppConfig.DefaultDayStartTime;
+                string userEndTime = AppConfig.DefaultDayEndTime;
                 if (AppContext.user != null)
                 {
                     if (!string.IsNullOrEmpty(AppContext.user.StartTime))
@@ -170,7 +168,7 @@ namespace NorlaTia.Droid.Notifications
             }
             long alarmStartTime = (long)(userStartTime- new DateTime(1970, 1, 1).ToLocalTime()).TotalMilliseconds;
             alarmManager.Cancel(pendingIntent);
-            alarmManager.SetRepeating(AlarmType.RtcWakeup, alarmStartTime, 86400000L, pendingIntent);
+            alarmManager.SetRepeating(AlarmType.RtcWakeup, alarmStartTime, AlarmManager.IntervalDay, pendingIntent);
         }
     }
 }
