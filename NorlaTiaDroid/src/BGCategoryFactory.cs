@@ -26,8 +26,6 @@ namespace NorlaTia.Droid
             String personalCatgImgFilePath = AppContext.userDataHandler.getStringValue(LocalConstants.PersonalCatgImgPathKey);
             List<BackgroundCategory> categoryList = new List<BackgroundCategory>();
 
-            List<Drawable> files = new List<Drawable>();
-
             Android.Content.Res.AssetManager assets = context.Assets;
             String[] fileNames = assets.List("Thumbnails/Categories");
 
@@ -67,8 +65,6 @@ namespace NorlaTia.Droid
         public static List<AppBackground> GetBackgroundsList(Context context, String categoryName)
         {
             List<AppBackground> bgList = new List<AppBackground>();
-
-            List<Drawable> files = new List<Drawable>();
 
             Android.Content.Res.AssetManager assets = context.Assets;
             String[] fileNames = assets.List("Thumbnails/" + categoryName);
@@ -123,7 +119,6 @@ namespace NorlaTia.Droid
                 d = null;
 
 
-                AppBackground bg = new AppBackground();
                 background.BGImage = bitmap;
 
                 System.GC.Collect();
@@ -163,9 +158,6 @@ namespace NorlaTia.Droid
 
                 d = null;
 
-                d = new BitmapDrawable(context.Resources, bitmap);
-
-                AppBackground bg = new AppBackground();
                 background.BGImage = bitmap;
 
 
@@ -177,10 +169,6 @@ namespace NorlaTia.Droid
 
         public static Bitmap GetSelectedBackgroundThumbnail(Context context, String categoryName, AppBackground background)
         {
-            List<AppBackground> bgList = new List<AppBackground>();
-
-            List<Drawable> files = new List<Drawable>();
-
             Android.Content.Res.AssetManager assets = context.Assets;
             Bitmap bitmap = null;
             try

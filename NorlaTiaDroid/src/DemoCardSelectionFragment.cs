@@ -113,11 +113,8 @@ namespace NorlaTia.Droid
             using (AlertDialog.Builder alert = new AlertDialog.Builder(new Android.Views.ContextThemeWrapper(Activity, Resource.Style.AppCompatAlertDialogStyle)))
             {
                 alert.SetTitle("Select Date");
-                alert.SetPositiveButton("OK", new EventHandler<DialogClickEventArgs>(
-                (object sender, DialogClickEventArgs e) =>
-                {
-                }));
-                alert.SetNegativeButton("Cancel", new EventHandler<DialogClickEventArgs>(CancelAction));
+                alert.SetPositiveButton("OK", (sender, e) => { });
+                alert.SetNegativeButton("Cancel", CancelAction);
 
                 alert.SetSingleChoiceItems(datesListWithDaysNames.ToArray(), selectedItemIndex, (sender, e) => { });
                 selectionDialog = alert.Create();

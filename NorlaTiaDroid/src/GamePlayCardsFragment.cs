@@ -226,7 +226,7 @@ namespace NorlaTia.Droid
                 } else {// list is null or count is 0
                     // An HTTP 401 sends the user to login. The flags clear the task so back cannot
                     // return to this game.
-                    if ((int)statusCode == 401) {//  unauthorized request. login again
+                    if (statusCode == HttpStatusCode.Unauthorized) {//  unauthorized request. login again
                         Intent intent = new Intent(Activity, typeof(LoginActivity));
                         intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop | ActivityFlags.ClearTask);
                         StartActivity(intent);
@@ -275,7 +275,7 @@ namespace NorlaTia.Droid
         /// stored for the next upload.
         /// </summary>
         public void UpdateResultAfterGameResponseUpload(GameStats gameStats, HttpStatusCode statusCode, string message) {
-            if ((int)statusCode == 200 && gameStats != null) {
+            if (statusCode == HttpStatusCode.OK && gameStats != null) {
                 // Save Game remaining question response
 
                 AppContext.userDataHandler.saveStringValue(AppConstants.GameQuestionResponseListKey, string.Empty);
@@ -286,9 +286,6 @@ namespace NorlaTia.Droid
                 AppContext.userDataHandler.saveStringValue(AppConstants.UserGameStatsKey, jsonBody);
 
                 AppContext.UserGameStats = gameStats;
-
-                Activity.RunOnUiThread(() => {
-                });
 
 
             }

@@ -31,8 +31,8 @@ namespace NorlaTia.Droid
 
         int year, month, day;
         private string am_pm;
-        static readonly int TIME_DIALOG_ID = 0;
-        static readonly int DATE_DIALOG_ID = 1;
+        const int TIME_DIALOG_ID = 0;
+        const int DATE_DIALOG_ID = 1;
         private AlertDialog selectionDialog;
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -94,7 +94,7 @@ namespace NorlaTia.Droid
         {
             switch (id)
             {
-                case 1:
+                case DATE_DIALOG_ID:
                     var dt = GetDateParams(tvDOB.Text);
 
                     day = Convert.ToInt32(dt[0]);
@@ -168,8 +168,6 @@ namespace NorlaTia.Droid
         private void OpenGenderSelection()
         {
             string[] genders = Resources.GetStringArray(Resource.Array.genders);
-            var arrGender = new List<string>();
-            var selectedValue = tvGender.Text;
 
             using (var alert = new AlertDialog.Builder(new ContextThemeWrapper(this, Resource.Style.DialogTheme)))
             {

@@ -70,15 +70,15 @@ namespace NorlaTia.Droid.Fragments.GameFragments
 			// True/false questions reuse the first two buttons and hide the third.
 			if (selectedQuestion.gc_type.Equals(QuestionType.TF.ToString()))
 			{
-                ((RadioButton)((ViewGroup)rgOptions).GetChildAt(0)).Text = "True";
-				((RadioButton)((ViewGroup)rgOptions).GetChildAt(1)).Text = "False";
-				((RadioButton)((ViewGroup)rgOptions).GetChildAt(2)).Visibility = ViewStates.Gone;
+                ((RadioButton)rgOptions.GetChildAt(0)).Text = "True";
+				((RadioButton)rgOptions.GetChildAt(1)).Text = "False";
+				rgOptions.GetChildAt(2).Visibility = ViewStates.Gone;
 			}
 			else
 			{
-				((RadioButton)((ViewGroup)rgOptions).GetChildAt(0)).Text = selectedQuestion.gc_a;
-				((RadioButton)((ViewGroup)rgOptions).GetChildAt(1)).Text = selectedQuestion.gc_b;
-				((RadioButton)((ViewGroup)rgOptions).GetChildAt(2)).Text = selectedQuestion.gc_c;
+				((RadioButton)rgOptions.GetChildAt(0)).Text = selectedQuestion.gc_a;
+				((RadioButton)rgOptions.GetChildAt(1)).Text = selectedQuestion.gc_b;
+				((RadioButton)rgOptions.GetChildAt(2)).Text = selectedQuestion.gc_c;
 			}
 
 			Button btnSubmit = parentView.FindViewById<Button>(Resource.Id.btn_submit);
