@@ -702,8 +702,6 @@ namespace NorlaTia.Droid
             /// </summary>
             public override void OnReceive(Context context, Intent intent)
             {
-                TimewiseCardModel notifCard = null;
-
                 string cardData = intent.GetStringExtra("card");
                 if (!string.IsNullOrEmpty(cardData) && mContext != null)
                 {
